@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using taltanor.system;
-using taltanor.bll;
 using ClsDatabase.Model.DataBase;
 
 namespace ClsDatabase

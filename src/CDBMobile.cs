@@ -1,7 +1,6 @@
 using System.Data;
 using System.Linq;
 using taltanor.system;
-using taltanor.bll;
 
 namespace ClsDatabase
 {

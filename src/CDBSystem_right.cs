@@ -1,4 +1,3 @@
-using taltanor.lottery;
 using System.Linq;
 using System.Data;
 using taltanor;

@@ -1,4 +1,3 @@
-using taltanor.lottery;
 using System;
 using System.Linq;
 using System.Data;
