@@ -118,8 +118,7 @@ namespace ClsDatabase
         /// <returns></returns>
         public DataTable loadGameRule(string lottery_name, int pageIndex, int pageSize)
         {
-            // pageIndex is 1-based. For pageIndex 2 and pageSize 10, start is 10 and end is 20.
-            // BETWEEN is inclusive, so rowId 10 through 20 come back.
+            // pageIndex is 1-based. For pageIndex 2 and pageSize 10, rowId 11 through 20 come back.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
 
@@ -127,7 +126,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             // A null name becomes empty, and LIKE '%%' then matches every rule.
             db.comm.Parameters.AddWithValue("@lottery_name", lottery_name ?? "");
-            db.comm.Parameters.Add("@start", System.Data.SqlDbType.Int).Value = start;
+            db.comm.Parameters.Add("@start", System.Data.SqlDbType.Int).Value = start + 1;
             db.comm.Parameters.Add("@end", System.Data.SqlDbType.Int).Value = end;
 
             return db.getDataTable(sql);

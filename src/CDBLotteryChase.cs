@@ -52,13 +52,13 @@ namespace ClsDatabase
 
             db.comm.Parameters.Clear();
 
-            // Same 1-based paging as elsewhere. pageIndex 1 and pageSize 20 give rowId 0 to 20.
-            // rowId starts at 1, so that is rows 1 to 20, newest date_time first.
+            // Same 1-based paging as elsewhere. pageIndex 1 and pageSize 20 give rowId 1 to 20,
+            // newest date_time first.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
 
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;
             db.comm.Parameters.AddWithValue("@taskId", taskId);

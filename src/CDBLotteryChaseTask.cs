@@ -127,12 +127,12 @@ namespace ClsDatabase
             // Closes the derived table opened at the start. Paging runs on rowId after filtering.
             sql += ") as c where rowId between @start and @end";
 
-            // 1-based page. pageIndex 3 and pageSize 10 give rowId 20 to 30, newest task_time
+            // 1-based page. pageIndex 3 and pageSize 10 give rowId 21 to 30, newest task_time
             // first.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;
             db.comm.Parameters.AddWithValue("@userId", userId);
@@ -221,7 +221,7 @@ namespace ClsDatabase
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;
 

@@ -174,10 +174,11 @@ namespace ClsDatabase
             query += " and li.open_time between @startTime and @endTime ";
             db.comm.Parameters.AddWithValue("@startTime", startTime);
             db.comm.Parameters.AddWithValue("@endTime", endTime);
-            // Unlike the count method, the lottery type filter is always applied here, so an empty
-            // type matches only rows whose type equals the empty value.
-            query += " and li.lottery_type=@lotteryType ";
-            db.comm.Parameters.Add("@lotteryType", SqlDbType.NVarChar).Value = lotteryType;
+            if (!string.IsNullOrEmpty(lotteryType))
+            {
+                query += " and li.lottery_type=@lotteryType ";
+                db.comm.Parameters.Add("@lotteryType", SqlDbType.NVarChar).Value = lotteryType;
+            }
 
             query += " ) as c where rowId between @start and @end ";
 

@@ -33,6 +33,7 @@ namespace ClsDatabase
         /// <param name="times"></param>
         public void Add(string user_id,string order_id,string issueNumber,int times)
         {
+            db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@user_id", user_id.ToString());
             db.comm.Parameters.AddWithValue("@order_id", order_id.ToString());
             db.comm.Parameters.AddWithValue("@issueNumber", issueNumber);

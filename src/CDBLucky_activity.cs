@@ -103,15 +103,14 @@ namespace ClsDatabase
         public DataTable loadActivities(string name, int pageIndex, int pageSize)
         {
             // Pages are 1-based and numbered against row_number over id descending, so the newest
-            // activities come first. For example, pageIndex 2 and pageSize 10 give start 10 and
-            // end 20, and both bounds are inclusive in the between.
+            // activities come first. For example, pageIndex 2 and pageSize 10 give rowId 11 to 20.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
             string sql = "select * from (select row_number() over (order by id desc) as rowId, * from lucky_activity where name like '%' + @name + '%' ) as c where rowId between @start and @end ";
             db.comm.Parameters.Clear();
             // A null name becomes an empty string, so the like pattern matches every name.
             db.comm.Parameters.AddWithValue("@name", name ?? "");
-            db.comm.Parameters.AddWithValue("@start", start);
+            db.comm.Parameters.AddWithValue("@start", start + 1);
             db.comm.Parameters.AddWithValue("@end", end);
             return db.getDataTable(sql);
         }

@@ -148,9 +148,7 @@ namespace ClsDatabase
         }
 
         public DataTable loadLuckyLogs(string luckyLogUser, string luckyLogType, string luckyLogStatus, string luckyLogDate, string searchAll, int pageSize, int pageIndex) {
-            // rowId starts at 1 and BETWEEN includes both ends, so each page holds pageSize + 1
-            // rows and shares its last row with the next page. For example, pageSize 10, pageIndex
-            // 2 gives start 10 and end 20, which is 11 rows.
+            // rowId starts at 1. For example, pageSize 10, pageIndex 2 gives rowId 11 to 20.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
             string sql = " select * from "
@@ -192,7 +190,7 @@ namespace ClsDatabase
             }
             sql += " ) as c where rowId between @start and @end ";
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
 
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;
@@ -221,7 +219,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@userId", userId);
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
 
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;

@@ -135,7 +135,7 @@ namespace ClsDatabase
 
             sql += " ) as c where rowId between @start and @end ";
             db.comm.Parameters.Add("@start", SqlDbType.Int);
-            db.comm.Parameters["@start"].Value = start;
+            db.comm.Parameters["@start"].Value = start + 1;
 
             db.comm.Parameters.Add("@end", SqlDbType.Int);
             db.comm.Parameters["@end"].Value = end;

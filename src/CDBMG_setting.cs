@@ -179,8 +179,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             //拼装SQL
             if (!string.IsNullOrEmpty(mgTopLevel)){
-                // This filters on category, while the edit and insert methods write Top_Level.
-                sql += " and category=@mgTopLevel";
+                sql += " and Top_Level=@mgTopLevel";
                 db.comm.Parameters.AddWithValue("@mgTopLevel", mgTopLevel);
             }
             if (!string.IsNullOrEmpty(Item_ID)){
@@ -228,7 +227,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             //拼装SQL
             if (!string.IsNullOrEmpty(mgTopLevel)){
-                sql += " and category=@mgTopLevel";
+                sql += " and Top_Level=@mgTopLevel";
                 db.comm.Parameters.AddWithValue("@mgTopLevel", mgTopLevel);
             }
             if (!string.IsNullOrEmpty(Item_ID)){

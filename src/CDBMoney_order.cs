@@ -117,9 +117,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@luckyDate", luckyDate);
             db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
-            // The sum is converted to Int32 before it widens to double, so any fractional part of
-            // the amount does not survive.
-            return Convert.ToInt32(db.GetScalar(sql));
+            return Convert.ToDouble(db.GetScalar(sql));
         }
 
         public DataTable loadUserMoneyOrder(string userId, DateTime beginDate, DateTime endDate, int pageSize, int pageIndex)

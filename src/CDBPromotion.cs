@@ -42,10 +42,9 @@ namespace ClsDatabase
         public DataTable GetByID(int? id)
         {
             db.comm.Parameters.Clear();
-            db.comm.Parameters.Add("@id", SqlDbType.Int).Value = id;
+            if (id.HasValue) db.comm.Parameters.Add("@id", SqlDbType.Int).Value = id;
             string sql = "SELECT * FROM promotion WHERE id=@id";
-            // A null id returns one arbitrary active offer rather than looking up by id; the @id
-            // parameter then carries a null value unused by the SQL.
+            // A null id returns one arbitrary active offer rather than looking up by id.
             if(!id.HasValue)
             {
                 sql = "SELECT TOP 1 * FROM promotion WHERE [status]=N'是'";

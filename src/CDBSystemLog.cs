@@ -87,10 +87,15 @@ namespace ClsDatabase
 			// users.
 			if (!string.IsNullOrWhiteSpace(ips))
             {
-                db.comm.Parameters.AddWithValue("@ips", ips);
-                // @ips is one scalar value, so IN matches only a single IP equal to the whole
-                // string, never a comma-separated list.
-                sql += " and ip in (@ips)";
+                // Each comma-separated IP becomes its own parameter: @ip0,@ip1,...
+                string[] ipList = ips.Split(',');
+                string param = string.Empty;
+                for (int i = 0; i < ipList.Length; i++)
+                {
+                    db.comm.Parameters.AddWithValue("@ip" + i, ipList[i]);
+                    param += (i > 0 ? "," : "") + "@ip" + i;
+                }
+                sql += " and ip in (" + param + ")";
             }
             return db.getDataTable(sql);
         }

@@ -77,10 +77,7 @@ namespace ClsDatabase
 
         public DataTable loadSystemAbout(string title, int pageIndex, int pageSize)
         {
-            // Unlike the report pages, start here is zero-based while BETWEEN includes both ends.
-            // Page 1 with pageSize 10 gives rowId 0 to 10, which returns rows 1 to 10. Page 2
-            // gives rows 10 to 20, so row 10 appears on both pages and each later page holds
-            // pageSize + 1 rows.
+            // Page 1 with pageSize 10 gives rowId 1 to 10, page 2 rowId 11 to 20.
             int start = (pageIndex - 1) * pageSize;
             int end = start + pageSize;
             // The title is matched by substring. Wildcard characters such as % or _ in the title
@@ -91,7 +88,7 @@ namespace ClsDatabase
             // A null title becomes an empty pattern, which matches every row whose title is not
             // NULL.
             db.comm.Parameters.AddWithValue("@title", title ?? "");
-            db.comm.Parameters.AddWithValue("@start", start);
+            db.comm.Parameters.AddWithValue("@start", start + 1);
             db.comm.Parameters.AddWithValue("@end", end);
             return db.getDataTable(strSql);
         }

@@ -183,7 +183,7 @@ namespace ClsDatabase
             }
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@user_up", user_up);
-            db.comm.Parameters.AddWithValue("@user_id", userId);
+            if (!String.IsNullOrEmpty(userId)) db.comm.Parameters.AddWithValue("@user_id", userId);
             return db.getDataTable(strSQL);
         }
         public System.Data.DataView GetLastIdByuser_number()

@@ -42,8 +42,7 @@ namespace ClsDatabase
         /// <returns></returns>
         public double getLevelValue(int levelId)
         {
-            // Parameters are not cleared first, so a parameter left on db.comm by an earlier call
-            // is still attached when this query runs.
+            db.comm.Parameters.Clear();
             db.comm.Parameters.Add("@level_id", SqlDbType.Int).Value = levelId;
             string sql = "select level_value from user_level where level_id=@level_id";
             object o = db.GetScalar(sql);

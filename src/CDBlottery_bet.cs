@@ -63,6 +63,7 @@ namespace ClsDatabase
         /// <returns>当天记录</returns>
         public DataView betList(string beginTime, string endTime, string userId, string lottery_type, string orderId, string action)
         {
+            this.db.comm.Parameters.Clear();
             string sql = "";
             string sqlstr = beginTime;
             string endsql = endTime;
@@ -101,7 +102,7 @@ namespace ClsDatabase
 
         public DataView GetOrderByorderid(string orderId)
         {
-           
+            this.db.comm.Parameters.Clear();
             this.db.comm.Parameters.Add("@order_id", SqlDbType.VarChar).Value = orderId;
             string sql = "select * from " + CTableName.GetlotteryBetTableName() + " where order_id=@order_id";
             DataView dv = this.db.getDataView(sql);
@@ -170,9 +171,11 @@ namespace ClsDatabase
 
         }
 
-        public DataView GetCount2(string userId)
+        public DataView GetCount2(string userId, int lottery_type, string expect_number)
         {
             this.db.comm.Parameters.Clear();
+            this.db.comm.Parameters.Add("@lottery_type", SqlDbType.VarChar).Value = lottery_type;
+            this.db.comm.Parameters.Add("@expect_number", SqlDbType.VarChar).Value = expect_number;
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;            
             string sql = "select account from " + CTableName.GetlotteryBetTableName() + " where user_id=@user_id and lottery_type=@lottery_type and expect_number=@expect_number and status='是'";
             DataView table = this.db.getDataView(sql);
@@ -204,6 +207,7 @@ namespace ClsDatabase
         /// <returns></returns>
         public DataView GetBettingRecord(string userId, string lotteryPan)
         {
+            this.db.comm.Parameters.Clear();
             string sql = @"SELECT top 20 order_id,a.[lottery_type],[expect_number],[bet_money],[reward],[account],[bet_record],bet_content
                            FROM " + CTableName.GetlotteryBetTableName() + " as a where user_id like @user_id  order by a.id desc";
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
@@ -214,6 +218,7 @@ namespace ClsDatabase
 
         public DataView GetBettingRecord4Where(string userId, string lotteryPan,string where)
         {
+            this.db.comm.Parameters.Clear();
             string sql = @"SELECT top 20 order_id,a.[lottery_type],[expect_number],[bet_money],[reward],[account],[bet_record],bet_content
                            FROM " + CTableName.GetlotteryBetTableName() + " as a " + where + " order by a.id desc";
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
@@ -231,6 +236,7 @@ namespace ClsDatabase
         /// <returns></returns>
         public DataView GetBettingRecordDetail(string userId, string orderId)
         {
+            this.db.comm.Parameters.Clear();
             string sql = @"SELECT TOP 10 [order_id],[lottery_type],[expect_number],[user_id],[bet_record],[bet_record_bz]
       ,[bet_money],[reward],[return_point],[account],[open_number],[status],[date_time],[bet_content],[bet_id]
   FROM " + CTableName.GetlotteryBetTableName() + " WHERE user_id LIKE @user_id and order_id=@order_id ORDER BY [id] DESC";
@@ -241,6 +247,7 @@ namespace ClsDatabase
         }
 
         public DataView GetBettingRecord(string userId, string lotteryPan, string where) {
+            this.db.comm.Parameters.Clear();
             string sql = @"SELECT top 10 a.id,[order_id],a.[lottery_type],[expect_number],[user_id],[bet_record],[bet_money],[reward],[return_point],
  [account],[open_number],[status],[date_time],bet_content FROM " + CTableName.GetlotteryBetTableName() + " as a " + where + " order by a.id desc";
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
@@ -258,6 +265,7 @@ namespace ClsDatabase
         /// <returns></returns>
         public DataView GetOrder(string orderId)
         {
+            this.db.comm.Parameters.Clear();
             this.db.comm.Parameters.Add("@order_id", SqlDbType.VarChar).Value = orderId.Trim();
             string sql = "select * from " + CTableName.GetlotteryBetTableName() + " where order_id=@order_id";
             DataView table = this.db.getDataView(sql);
