@@ -454,7 +454,8 @@ CREATE TABLE [report] (
 GO
 
 CREATE TABLE [servicesip] (
-    [id] int IDENTITY(1,1) NOT NULL PRIMARY KEY
+    [id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [ip] nvarchar(50) NULL
 )
 GO
 
