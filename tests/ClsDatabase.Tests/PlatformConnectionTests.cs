@@ -1,14 +1,17 @@
 using System;
 using System.IO;
+using System.Linq;
 using ClsDatabase;
+using taltanor.system;
 using Xunit;
 
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Job 2: with no SqlConnectionString in the host's appSettings, CConnString asks the platform
-    /// service for the encrypted string and decrypts it. CConnString keeps the string in statics, so
-    /// each host config runs in an AppDomain of its own.
+    /// Job 1: the connection settings come from the host's appSettings. Job 2: with no
+    /// SqlConnectionString in the host's appSettings, CConnString asks the platform service for the
+    /// encrypted string and decrypts it. CConnString keeps the string in statics, so each host config
+    /// runs in an AppDomain of its own.
     /// </summary>
     [Collection("db")]
     public class PlatformConnectionTests
@@ -29,6 +32,12 @@ namespace ClsDatabase.Tests
             {
                 return new CDBPlay_form().GetByCode(play_form_code).Count;
             }
+
+            public string[] Settings(string connString)
+            {
+                CConnString.setConnString(connString);
+                return new[] { CConnString.connString, CConnString.connString_money, CConnString.connString_Poker, CConnString.SqlCommandTimeout.ToString() };
+            }
         }
 
         private static Host HostWith(string password, out AppDomain domain)
@@ -44,6 +53,29 @@ namespace ClsDatabase.Tests
                 ConfigurationFile = config
             });
             return (Host)domain.CreateInstanceAndUnwrap(typeof(Host).Assembly.FullName, typeof(Host).FullName);
+        }
+
+        [Fact]
+        public void ConnectionSettingsComeFromAppSettingsOrAreSetAtRunTime()
+        {
+            // The test host names the three databases and a timeout of 45.
+            string[] strings = { CConnString.connString, CConnString.connString_money, CConnString.connString_Poker };
+            Assert.Equal(new[] { "main", "money", "poker" }, strings.Select(c => (string)new manageDB { connString = c }.GetScalar("select db_name()")));
+            Assert.Equal(45, CConnString.SqlCommandTimeout);
+            // An empty string set at run time falls back to appSettings.
+            CConnString.setConnString("");
+            Assert.Equal(strings[0], CConnString.connString);
+
+            // A host without those settings uses the string set at run time and a timeout of 30.
+            AppDomain domain = null;
+            try
+            {
+                Assert.Equal(new[] { "Data Source=x", null, null, "30" }, HostWith("secret", out domain).Settings("Data Source=x"));
+            }
+            finally
+            {
+                if (domain != null) AppDomain.Unload(domain);
+            }
         }
 
         [Fact]
