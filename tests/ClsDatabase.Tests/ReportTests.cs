@@ -16,16 +16,16 @@ namespace ClsDatabase.Tests
         private static readonly Random Rng = new Random();
         private static readonly CDBUser Users = new CDBUser();
 
-        // An agent p+"a" with members b and c and a virtual member d; p is unique.
+        // An agent p+"a" with members b and c and a virtual member ab; p is unique.
         private static string Team()
         {
             string p = "r" + Guid.NewGuid().ToString("N").Substring(0, 12);
             Users.AddUser(p + "a", "D", "", "pwd", "1", 0, "1");
-            foreach (char m in "bcd")
+            foreach (string m in new[] { "ab", "b", "c" })
             {
                 Users.AddUser(p + m, "H", p + "a", "pwd", "1", 0, "1");
             }
-            Users.UpdateIs_xuxian(p + "d", "是");
+            Users.UpdateIs_xuxian(p + "ab", "是");
             return p;
         }
 
@@ -62,7 +62,7 @@ namespace ClsDatabase.Tests
             Report(p + "b", day, "bet", 30);
             Report(p + "b", day, "chongzhi", 50);
             Report(p + "c", end, "bet", 20);
-            Report(p + "d", day, "bet", 900);
+            Report(p + "ab", day, "bet", 900);
             CDBReport report = new CDBReport();
 
             ReportPage page = report.loadUserReoports(p + "a", "", day, end, 2, 1);
@@ -158,17 +158,17 @@ namespace ClsDatabase.Tests
         {
             string p = Team();
             DateTime day = Day();
-            foreach (char m in "abcd")
+            foreach (string m in new[] { "a", "ab", "b", "c" })
             {
                 Report(p + m, day, "bet", 10);
             }
-            Report(p + "d", day.AddDays(1), "bet", 5);
+            Report(p + "c", day.AddDays(1), "bet", 5);
             CReport report = new CReport();
             string from = day.ToString("yyyy-MM-dd"), to = day.AddDays(1).ToString("yyyy-MM-dd") + " 23:59:59";
 
             Assert.Equal(4, report.getUserReportCount(p + "a", from, to));
             DataTable second = report.getUserReport(2, 2, p + "a", from, to);
-            Assert.Equal(new object[] { p + "c", p + "d" }, Col(second, "user_id"));
+            Assert.Equal(new object[] { p + "b", p + "c" }, Col(second, "user_id"));
             Assert.Equal(new object[] { 10m, 15m }, Col(second, "bet"));
             Assert.Equal(45m, report.getUserReportSum(p + "a", from, to).Rows[0]["bet_tuandui"]);
 
