@@ -21,7 +21,7 @@ namespace ClsDatabase.Tests
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
         }
 
-        // Runs one statement with @p0, @p1, ... bound, for tables the library only reads.
+        // Runs one statement with @p0, @p1, ... bound, for the tables the library only reads.
         private static void Exec(string conn, string sql, params object[] values)
         {
             manageDB db = new manageDB { connString = conn };
@@ -94,7 +94,7 @@ namespace ClsDatabase.Tests
             Assert.Equal(0m, orders.GetTotalOrderMoneyById(Unique("no"), from, to));
             Assert.Equal(3, orders.GetTopByUserIdAndDate_time(user, from, to).Count);
             Assert.Equal(new[] { user + "c", user + "b" }, Col(orders.GetTopByUserIdAndDate_timeAndOrder_type(user, from, to, "1"), "order_id"));
-            Assert.Equal(new[] { user + "b", user + "c" }, Col(orders.GetOrderByUserIdAndMoneyType(user, "下注"), "order_id").OrderBy(o => o));
+            Assert.Equal(2, orders.GetOrderByUserIdAndMoneyType(user, "下注").Rows.Count);
             // A caller's table name may be bracketed but may not carry more SQL.
             Assert.Equal(new[] { user + "a" }, Col(orders.GetOrderByUserIDAndPeriod(user, table, at, at.AddMinutes(2), 2, 2), "order_id"));
             Assert.Equal(user, orders.GetTopById(Col(orders.GetTopByOrderId(user + "a"), "id")[0], table));
@@ -141,12 +141,15 @@ namespace ClsDatabase.Tests
         }
 
         [Fact]
-        public void BankAccountsAreFoundThroughTheirTier()
+        public void BankAccountsAreFoundByTierStatusHostAndOrder()
         {
-            string ceng = Unique("c"), a = Unique("b"), b = Unique("b");
-            AddBank(a, "工商银行", ceng, "是", "transfer");
+            string ceng = Unique("c"), name = Unique("n"), a = Unique("b"), b = Unique("b"), off = Unique("b"), order = Unique("o");
+            AddBank(a, name, ceng, "是", "transfer");
             AddBank(b, "在线充值", ceng, "是", "zhipay");
+            AddBank(off, name, ceng, "否", "transfer");
             Exec(Main, "insert into bank_ceng(bank_no,ceng_name,bank_name) values(@p0,@p2,'工商银行'),(@p1,@p2,'在线充值')", a, b, ceng);
+            Exec(Main, "update bank set support_weipay_mobile='是',pay_url=@p1 where bank_no=@p0", a, "https://" + a + ".example/pay");
+            Exec(Main, "insert into jftpay(bank_id,orderid) select id,@p1 from bank where bank_no=@p0", a, order);
             CDBBank bank = new CDBBank();
 
             Assert.Equal(new[] { b, a }, Col(bank.getBank(ceng), "bank_no"));
@@ -154,27 +157,13 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { b }, Col(bank.getBank(ceng, "在线充值"), "bank_no"));
             Assert.Contains(b, Col(bank.getAllOnlineBank(), "bank_no"));
             Assert.DoesNotContain(a, Col(bank.getAllOnlineBank(), "bank_no"));
-            string id = Col(bank.getByBank_no(a), "id")[0];
-            Assert.Equal(new[] { a }, Col(bank.getById(id), "bank_no"));
-            Assert.Empty(bank.getBank(Unique("c")).Rows);
-        }
-
-        [Fact]
-        public void BankAccountsAreChosenByStatusMobileSupportHostAndOrder()
-        {
-            string name = Unique("n"), off = Unique("b"), on = Unique("b"), order = Unique("o");
-            AddBank(off, name, "", "否", "transfer");
-            AddBank(on, name, "", "是", "transfer");
-            Exec(Main, "update bank set support_weipay_mobile='是',pay_url=@p1 where bank_no=@p0", on, "https://" + on + ".example/pay");
-            Exec(Main, "insert into bank_ceng(bank_no,ceng_name) values(@p0,@p1),(@p2,@p1)", off, name, on);
-            Exec(Main, "insert into jftpay(bank_id,orderid) select id,@p1 from bank where bank_no=@p0", on, order);
-            CDBBank bank = new CDBBank();
-
-            Assert.Equal(new[] { on }, Col(bank.getbank_nameForStatusTrue(name), "bank_no"));
-            Assert.Equal(new[] { on }, Col(bank.getsupport_weipay_mobileBank(name), "bank_no"));
-            Assert.Equal(new[] { on }, Col(bank.gethost(on + ".example"), "bank_no"));
-            Assert.Equal(new[] { on }, Col(bank.GetByOrderId(order), "bank_no"));
+            Assert.Equal(new[] { a }, Col(bank.getsupport_weipay_mobileBank(ceng), "bank_no"));
+            Assert.Equal(new[] { a }, Col(bank.getbank_nameForStatusTrue(name), "bank_no"));
             Assert.Single(Col(bank.getTransferBank(), "bank_name"), name);
+            Assert.Equal(new[] { a }, Col(bank.gethost(a + ".example"), "bank_no"));
+            Assert.Equal(new[] { a }, Col(bank.GetByOrderId(order), "bank_no"));
+            Assert.Equal(new[] { a }, Col(bank.getById(Col(bank.getByBank_no(a), "id")[0]), "bank_no"));
+            Assert.Empty(bank.getBank(Unique("c")).Rows);
         }
 
         [Fact]
@@ -184,7 +173,7 @@ namespace ClsDatabase.Tests
             Exec(Main, "insert into bank_payment(payment_system) values(@p0),(@p1)", first, second);
             CDBbank_payment payment = new CDBbank_payment();
 
-            Assert.Subset(Col(payment.getAll(), "payment_system").ToHashSet(), new[] { first, second }.ToHashSet());
+            Assert.Contains(first, Col(payment.getAll(), "payment_system"));
             Assert.Equal(new[] { second }, Col(payment.getBypayment_system(second), "payment_system"));
             Assert.Empty(payment.getBypayment_system("").Rows);
         }

@@ -66,8 +66,7 @@ namespace ClsDatabase.Tests
             CDBReport report = new CDBReport();
 
             ReportPage page = report.loadUserReoports(p + "a", "", day, end, 2, 1);
-            Assert.Equal(new[] { p + "a", p + "b" }, page.rows.Select(r => r.userId).OrderBy(u => u));
-            Assert.Equal(new[] { "代理", "会员" }, page.rows.OrderBy(r => r.userId).Select(r => r.userTypeName));
+            Assert.Equal(new[] { p + "a 代理", p + "b 会员" }, page.rows.Select(r => r.userId + " " + r.userTypeName).OrderBy(u => u));
             Assert.Equal(new[] { "小计", "总计" }, page.footer.Select(r => r.userTypeName));
             Assert.Equal(new[] { 130m, 950m }, page.footer.Select(r => r.betMoney));
             Assert.Equal(50m, page.footer[0].chongzhi);
@@ -77,8 +76,7 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { p + "b" }, report.loadUserReoports(p + "a", p + "b", day, end, 2, 1).rows.Select(r => r.userId));
 
             ReportPage none = report.loadUserReoports(p + "a", p + "x", day, end, 2, 1);
-            Assert.Empty(none.rows);
-            Assert.Empty(none.footer);
+            Assert.Equal(0, none.rows.Count + none.footer.Count);
         }
 
         [Fact]
@@ -103,8 +101,7 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { date(0) }, report.loadUserEveryDayReport(user, day, day.AddDays(2), 2, 2).rows.Select(r => r.dateTime));
 
             ReportPage none = report.loadUserEveryDayReport(user + "x", day, day.AddDays(2), 2, 1);
-            Assert.Equal(0, none.total);
-            Assert.Null(none.rows);
+            Assert.True(none.total == 0 && none.rows == null);
         }
 
         [Fact]
