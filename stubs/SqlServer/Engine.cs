@@ -52,6 +52,8 @@ namespace SqlServerStub
             Conn = new SqliteConnection("Data Source=:memory:");
             Conn.Open();
             H = Conn.Handle;
+            // As in SQL Server, a "quoted" or [bracketed] name that is no column is an error, not a string.
+            raw.sqlite3_db_config(H, raw.SQLITE_DBCONFIG_DQS_DML, 0, out int _);
             Functions.Register(this);
             raw.sqlite3_progress_handler(H, 10000, _ => deadline != 0 && Environment.TickCount64 > deadline ? 1 : 0, null);
         }
