@@ -11,8 +11,8 @@ namespace Example
         {
             string agent = "agent" + DateTime.Now.ToString("HHmmss");
             CDBUser users = new CDBUser();
-            users.AddUser(agent + "a", "H", agent, "pass-a", "1", 0.5, "zone1");
-            users.AddUser(agent + "b", "H", agent, "pass-b", "1", 0.5, "zone1");
+            users.AddUser(agent + "a", "H", agent, "pass-a", "1", 0.5, "1");
+            users.AddUser(agent + "b", "H", agent, "pass-b", "1", 0.5, "1");
 
             DataView member = users.GetDataViewByUser_Id(agent + "a");
             Console.WriteLine("member {0}: type {1}, up {2}", member[0]["user_id"], member[0]["user_type"], member[0]["user_up"]);

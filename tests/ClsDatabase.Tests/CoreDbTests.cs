@@ -72,8 +72,8 @@ namespace ClsDatabase.Tests
         [Fact]
         public void MonthTableNamesNameTablesThatExist()
         {
-            Assert.Equal(0, new manageDB { connString = CConnString.connString_money }.getRecordQuantity("select count(*) from " + CTableName.money_order()));
-            Assert.Equal(0, new manageDB().getRecordQuantity("select count(*) from " + CTableName.GetlotteryBetTableName()));
+            Assert.IsType<int>(new manageDB { connString = CConnString.connString_money }.GetScalar("select count(*) from " + CTableName.money_order()));
+            Assert.IsType<int>(new manageDB().GetScalar("select count(*) from " + CTableName.GetlotteryBetTableName()));
         }
 
         [Fact]
