@@ -405,6 +405,11 @@ namespace SqlServerStub
                 case "SELECT":
                     if (s.Count > 2 && s[1].Kind == K.Param && s[2].IsOp("=")) { SelectAssign(s, v); return; }
                     break;
+                case "INSERT":
+                    int values = s.FindIndex(t => t.Is("VALUES"));
+                    if (values > 0 && Translator.SplitCommas(Translator.Tree(s.Skip(values + 1).ToList())).Count > 1000)
+                        throw new SqlError(10738, "The number of row value expressions in the INSERT statement exceeds the maximum allowed number of 1000 row values.") { Class = 15 };
+                    break;
             }
             RunSql(s, v);
         }
