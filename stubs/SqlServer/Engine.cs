@@ -52,6 +52,8 @@ namespace SqlServerStub
             Conn = new SqliteConnection("Data Source=:memory:");
             Conn.Open();
             H = Conn.Handle;
+            // As in SQL Server, a "quoted" or [bracketed] name that is no column is an error, not a string.
+            raw.sqlite3_db_config(H, raw.SQLITE_DBCONFIG_DQS_DML, 0, out int _);
             Functions.Register(this);
             raw.sqlite3_progress_handler(H, 10000, _ => deadline != 0 && Environment.TickCount64 > deadline ? 1 : 0, null);
         }
@@ -404,6 +406,11 @@ namespace SqlServerStub
                     return;
                 case "SELECT":
                     if (s.Count > 2 && s[1].Kind == K.Param && s[2].IsOp("=")) { SelectAssign(s, v); return; }
+                    break;
+                case "INSERT":
+                    int values = s.FindIndex(t => t.Is("VALUES"));
+                    if (values > 0 && Translator.SplitCommas(Translator.Tree(s.Skip(values + 1).ToList())).Count > 1000)
+                        throw new SqlError(10738, "The number of row value expressions in the INSERT statement exceeds the maximum allowed number of 1000 row values.") { Class = 15 };
                     break;
             }
             RunSql(s, v);
