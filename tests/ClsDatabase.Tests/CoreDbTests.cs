@@ -4,6 +4,7 @@ using System.Linq;
 using ClsDatabase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
@@ -13,11 +14,6 @@ namespace ClsDatabase.Tests
     [Collection("db")]
     public class CoreDbTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
         private static void AddNews(string title, string status, DateTime date)
         {
             manageDB db = new manageDB();

@@ -4,6 +4,7 @@ using System.Linq;
 using ClsDatabase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 using static ClsDatabase.Tests.LuckyContentTests;
 
 namespace ClsDatabase.Tests

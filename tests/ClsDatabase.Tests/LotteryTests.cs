@@ -15,15 +15,7 @@ namespace ClsDatabase.Tests
 
         public static string Tag() => "t" + Guid.NewGuid().ToString("N").Substring(0, 9);
 
-        public static void Sql(string sql, params object[] args)
-        {
-            manageDB db = new manageDB();
-            for (int i = 0; i < args.Length; i++)
-            {
-                db.comm.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
-            }
-            db.excuteSQL(sql);
-        }
+        public static void Sql(string sql, params object[] args) => TestData.Exec(CConnString.connString, sql, args);
 
         public static object[] Col(object rows, string name) =>
             (rows as DataTable ?? ((DataView)rows).ToTable()).Rows.Cast<DataRow>().Select(r => r[name]).ToArray();

@@ -4,6 +4,7 @@ using System.Linq;
 using ClsDatabase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
@@ -11,8 +12,6 @@ namespace ClsDatabase.Tests
     [Collection("db")]
     public class LuckyContentTests
     {
-        internal static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-
         internal static string[] Col(DataTable dt, string column) => dt.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
 
         // lucky_no is unique and read back with Convert.ToInt16.

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using ClsDatabase;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 using static ClsDatabase.Tests.MembersTests;
 
 namespace ClsDatabase.Tests
@@ -28,13 +29,13 @@ namespace ClsDatabase.Tests
         [Fact]
         public void TiersAreReadByNameAndRakebackRatesUpdated()
         {
-            string a = U("c"), b = U("c");
+            string a = Unique("c"), b = Unique("c");
             AddTier(a, 10);
             AddTier(b, 20);
             CUser_Ceng cen = new CUser_Ceng();
             Assert.Equal("10.00", cen.getUserCengCache(a).betMoneyMin);
             Assert.Equal("3", cen.loadUserCenEntryByName(b).betZhuihaoQishu);
-            Assert.Null(cen.loadUserCenEntryByName(U("none")).cenName);
+            Assert.Null(cen.loadUserCenEntryByName(Unique("none")).cenName);
             Assert.Equal(new object[] { b }, Column(cen.getUserCeng(b), "cen_name"));
 
             string id = cen.loadRakebackMap()[a].id;
@@ -47,7 +48,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void TierCacheIsReloadedOnlyOnAMiss()
         {
-            string a = U("c"), b = U("c");
+            string a = Unique("c"), b = Unique("c");
             AddTier(a, 10);
             CUser_Ceng cen = new CUser_Ceng();
             Assert.Equal("10.00", cen.getUserCengCache(a).betMoneyMin);
@@ -56,7 +57,7 @@ namespace ClsDatabase.Tests
             AddTier(b, 20);
             Assert.Equal("20.00", cen.getUserCengCache(b).betMoneyMin);
             Assert.Equal("11.00", cen.getUserCengCache(a).betMoneyMin);
-            Assert.Throws<KeyNotFoundException>(() => cen.getUserCengCache(U("none")));
+            Assert.Throws<KeyNotFoundException>(() => cen.getUserCengCache(Unique("none")));
         }
 
         [Fact]
@@ -90,7 +91,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void SettingsAreKeyedByUserCategoryAndName()
         {
-            string user = U("s");
+            string user = Unique("s");
             CDBUser_settings settings = new CDBUser_settings();
             settings.Add(user, "ui", "theme", "dark");
             settings.Add(user, "ui", "lang", "zh");
@@ -104,7 +105,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void OddsPlatesAreListedAndFound()
         {
-            string a = U("").Substring(0, 10), b = U("").Substring(0, 10);
+            string a = Unique("").Substring(0, 10), b = Unique("").Substring(0, 10);
             Sql("insert into user_lottery_pan(lottery_pan) values(@a),(@b)", "@a", a, "@b", b);
             CDBUser_lottery_pan pans = new CDBUser_lottery_pan();
             Assert.Subset(new HashSet<object>(Column(pans.GetAll().ToTable(), "lottery_pan")), new HashSet<object> { a, b });
@@ -115,7 +116,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void RegistrationRecordsAreStoredPerMember()
         {
-            string a = U("g"), b = U("g");
+            string a = Unique("g"), b = Unique("g");
             CDBRegister_record records = new CDBRegister_record();
             records.addRegisterRecord("Ann", "1", "addr", "qq", "a@y", a, "web");
             records.addRegisterRecord("Bob", "2", "addr", "qq", "b@y", b, "app");
@@ -129,7 +130,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void AdminAccountsAreAddedUpdatedAndDeleted()
         {
-            string a = U("a"), b = U("a");
+            string a = Unique("a"), b = Unique("a");
             CDBAdmin admins = new CDBAdmin();
             admins.Add(a, "pa", "1,2", "否", "", "c1");
             admins.Add(b, "pb", "3", "否", "", "c2");
@@ -159,12 +160,12 @@ namespace ClsDatabase.Tests
         [Fact]
         public void RightNamesAreFoundByCode()
         {
-            string a = U("r"), b = U("r");
+            string a = Unique("r"), b = Unique("r");
             Sql("insert into system_right(right_code,right_name) values(@a,'甲'),(@b,'乙')", "@a", a, "@b", b);
             CDBSystem_right rights = new CDBSystem_right();
             Assert.Equal(new object[] { "甲", "乙" }, rights.GetAll().Rows.Cast<DataRow>().Where(r => r["right_code"].Equals(a) || r["right_code"].Equals(b)).Select(r => r["right_name"]));
             Assert.Equal("乙", rights.GetRight_nameByRight_code(b).Rows[0][0]);
-            Assert.Equal(0, rights.GetRight_nameByRight_code(U("none")).Rows.Count);
+            Assert.Equal(0, rights.GetRight_nameByRight_code(Unique("none")).Rows.Count);
         }
     }
 }

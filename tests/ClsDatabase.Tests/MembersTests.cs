@@ -6,6 +6,7 @@ using ClsDatabase;
 using ClsDatabase.Model.DataBase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
@@ -16,8 +17,6 @@ namespace ClsDatabase.Tests
     [Collection("db")]
     public class MembersTests
     {
-        internal static string U(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-
         internal static DataTable Sql(string sql, params object[] nameValues)
         {
             manageDB db = new manageDB();
@@ -42,7 +41,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void RegisteredMembersAreFoundByIdNumberAndInviteCode()
         {
-            string up = U("r"), a = up + "a", b = up + "b", e = "";
+            string up = Unique("r"), a = up + "a", b = up + "b", e = "";
             CDBUser users = new CDBUser();
             Assert.True(users.AddUser(new User { user_id = a, user_type = "H", user_up = up, user_password = e, user_password_money = e, user_level = "1", bank_user = e, user_tel = e, user_qq = e, user_weixin = "wx", user_email = e, recommend_user_id = e, user_number = e, is_xuxian = "否", lottery_pan = e, bank_ceng = e, remark = e }));
             users.AddUserEx(b, "D", up, "pb", "mb", "2", "qq", "tel", 1.5, "2", b + "n");
@@ -57,7 +56,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void CredentialChecksMatchOnlyTheStoredValues()
         {
-            string id = U("c");
+            string id = Unique("c");
             CDBUser users = new CDBUser();
             Reg("up", id);
             // The short AddUser stores the login password as the money password too.
@@ -68,20 +67,20 @@ namespace ClsDatabase.Tests
             users.UpdateUser_email(id, "e@y", "1");
             Assert.True(users.CheckUser_emailCorrect(id, "e@y"));
             Assert.False(users.CheckUser_emailCorrect(id, "x@y"));
-            Assert.False(users.CheckUser_emailCorrect(U("none"), "e@y"));
+            Assert.False(users.CheckUser_emailCorrect(Unique("none"), "e@y"));
             Assert.Throws<Exception>(() => Reg("up", id));
         }
 
         [Fact]
         public void GuestsAndFieldLookUps()
         {
-            string id = U("g"), poker = U("p");
+            string id = Unique("g"), poker = Unique("p");
             CDBUser users = new CDBUser();
             users.AddGuestUser(id, id, "TEST", "up", "guest", "pw", "pm", "1", "1");
             Assert.Equal(new object[] { "是", "A", 2000m }, users.GetUserInfos(id, "is_xuxian,lottery_pan,user_money").Values.ToArray());
-            Assert.Null(users.GetUserInfos(U("none"), "user_id"));
+            Assert.Null(users.GetUserInfos(Unique("none"), "user_id"));
             Assert.Equal("guest", users.getUserInfo(id, "user_name"));
-            Assert.Equal("", users.getUserInfoByUser_number(U("none"), "user_type"));
+            Assert.Equal("", users.getUserInfoByUser_number(Unique("none"), "user_type"));
             Assert.Throws<Exception>(() => users.getUserInfo(id, "user_id from [user] --"));
             // CheckPokerUserId tells whether the poker id is still free.
             Assert.True(users.CheckPokerUserId(poker));
@@ -92,7 +91,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void ProfileBankPasswordLockAndTokenChangesAreStored()
         {
-            string a = U("p"), b = U("p"), token = U("t"), bank = U("b");
+            string a = Unique("p"), b = Unique("p"), token = Unique("t"), bank = Unique("b");
             CDBUser users = new CDBUser();
             Reg("up", a, b);
             users.UpdateUserInfo(a, "Ann", "", "77", "");
@@ -117,7 +116,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void TreeWalksUpAndPagesTheDownline()
         {
-            string top = U("t"), mid = top + "m", leaf1 = top + "x1", leaf2 = top + "x2", leaf3 = top + "y3";
+            string top = Unique("t"), mid = top + "m", leaf1 = top + "x1", leaf2 = top + "x2", leaf3 = top + "y3";
             CDBUser users = new CDBUser();
             Reg("root" + top, top);
             Reg(top, mid);
@@ -142,11 +141,11 @@ namespace ClsDatabase.Tests
         [Fact]
         public void MoneyCreditAndBetTotalsMoveByTheAmountGiven()
         {
-            string a = U("m"), b = U("m");
+            string a = Unique("m"), b = Unique("m");
             CDBUser users = new CDBUser();
             Reg("up" + a, a, b);
             users.addMoney(a, 12.5);
-            users.addMoney(U("none"), 1);
+            users.addMoney(Unique("none"), 1);
             users.addCredit(a, 100);
             users.cutCredit(a, 30);
             users.AddBet_money(a, 7);
@@ -165,11 +164,11 @@ namespace ClsDatabase.Tests
         [Fact]
         public void FrozenWithdrawalsAndOrdersComeFromTheMoneyDatabase()
         {
-            string id = U("w"), order = U("o");
+            string id = Unique("w"), order = Unique("o");
             CDBMoney_withdraw withdraw = new CDBMoney_withdraw();
-            withdraw.withdraw("否", U("o"), "1", id, 20, 0, "", "", "", "否", "", "", "", "");
-            withdraw.withdraw("否", U("o"), "1", id, 30, 0, "", "", "", "是", "", "", "", "");
-            withdraw.withdraw("否", U("o"), "2", id, 40, 0, "", "", "", "否", "", "", "", "");
+            withdraw.withdraw("否", Unique("o"), "1", id, 20, 0, "", "", "", "否", "", "", "", "");
+            withdraw.withdraw("否", Unique("o"), "1", id, 30, 0, "", "", "", "是", "", "", "", "");
+            withdraw.withdraw("否", Unique("o"), "2", id, 40, 0, "", "", "", "否", "", "", "", "");
             Assert.Equal(new object[] { 20m }, Column(new CDBUser().dongjie_tixian(id).ToTable(), "order_money"));
 
             manageDB money = new manageDB { connString = CConnString.connString_money };
@@ -177,7 +176,7 @@ namespace ClsDatabase.Tests
             money.comm.Parameters.AddWithValue("@u", id);
             money.excuteSQL("insert into " + CTableName.money_order() + "(order_id,order_type,user_id,order_money) values(@o,'3',@u,15.5)");
             Assert.Equal(new object[] { "3", 15.5m }, new CDBUser().reportMoneyOrder(id, order)[0].Row.ItemArray.Take(2));
-            Assert.Empty(new CDBUser().reportMoneyOrder(U("none"), order));
+            Assert.Empty(new CDBUser().reportMoneyOrder(Unique("none"), order));
             // The month table is left as it was found.
             new CDBMoney_order().DeleteByOrderId(order);
         }
@@ -185,7 +184,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void DailyReportRowsAddUpPersonalAndTeamItems()
         {
-            string a = U("d"), b = U("d"), day = "2031-05-02", from = "2031-05-01", to = "2031-05-03";
+            string a = Unique("d"), b = Unique("d"), day = "2031-05-02", from = "2031-05-01", to = "2031-05-03";
             CDBUser users = new CDBUser();
             Reg("up", a);
             Assert.False(users.CheckReportExist(a, "bet", 0, day));
@@ -211,7 +210,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void VipRewardIsPaidOncePerUpdateTimeAndPaged()
         {
-            string a = U("v"), b = U("v"), tier = U("t");
+            string a = Unique("v"), b = Unique("v"), tier = Unique("t");
             CDBUser users = new CDBUser();
             Reg("up", a, b);
             users.setUserVipInfo(a, tier, 10, 5.5, "2024-01-01");
@@ -228,13 +227,13 @@ namespace ClsDatabase.Tests
         [Fact]
         public void PlatformMembersListSkipsVirtualOnes()
         {
-            string a = U("a"), b = U("a"), guest = U("a");
+            string a = Unique("a"), b = Unique("a"), guest = Unique("a");
             CDBUser users = new CDBUser();
             int before = users.loadAllUsersCount();
             Reg("up", a, b);
             users.AddGuestUser(guest, "", "TEST", "up", "", "pw", "pm", "1", "1");
-            users.createPTUser(a, U("pt"), "x");
-            users.createPTUser(guest, U("pt"), "x");
+            users.createPTUser(a, Unique("pt"), "x");
+            users.createPTUser(guest, Unique("pt"), "x");
             Sql("update [user] set bbin_user_id=@u where user_id=@u", "@u", b);
             SetDate("date_time", new DateTime(2900, 1, 2), a);
             SetDate("date_time", new DateTime(2900, 1, 1), b);
@@ -247,7 +246,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void VipTiersAreCachedByNameAndReloadedOnAMiss()
         {
-            string n1 = U("v"), n2 = U("v");
+            string n1 = Unique("v"), n2 = Unique("v");
             CDBVip_Info vip = new CDBVip_Info();
             vip.addVipConfig("c1", n1, "1", "0.1", "10", "1", "2", "3", "k", "4");
             string id = vip.getVipConfigCache(n1).vipId;
@@ -258,7 +257,7 @@ namespace ClsDatabase.Tests
             vip.addVipConfig("c2", n2, "2", "0.2", "30", "1", "2", "3", "k", "4");
             Assert.Equal("c2", vip.getVipConfigCache(n2).vipCode);
             Assert.Equal("c1b", vip.getVipConfigCache(n1).vipCode);
-            Assert.Throws<KeyNotFoundException>(() => vip.getVipConfigCache(U("none")));
+            Assert.Throws<KeyNotFoundException>(() => vip.getVipConfigCache(Unique("none")));
             vip.deleteVipConfig(id);
             Assert.Null(vip.getVipInfoById(id));
             Assert.Null(vip.loadVipConfigs(n1));
@@ -267,7 +266,7 @@ namespace ClsDatabase.Tests
         [Fact]
         public void ChangedMembersArePagedAndTheirQqMasked()
         {
-            string a = U("q"), b = U("q");
+            string a = Unique("q"), b = Unique("q");
             DateTime since = new DateTime(2800, 1, 1).AddMinutes(new Random().Next(100000));
             Reg("up", a, b);
             new CDBUser().UpdateUser_email(a, "", "1234567890");
@@ -281,7 +280,7 @@ namespace ClsDatabase.Tests
             Assert.Empty(Column(changed.getLastUser(3, 1, since)));
             changed.update_qq(a);
             changed.update_qq(b);
-            changed.update_qq(U("none"));
+            changed.update_qq(Unique("none"));
             Assert.Equal(new object[] { "123456****", "1" }, Cols(a, "user_qq", "update_qq"));
             Assert.Equal("12345*****", Cols(b, "user_qq")[0]);
         }

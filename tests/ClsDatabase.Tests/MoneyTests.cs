@@ -4,6 +4,7 @@ using System.Linq;
 using ClsDatabase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
@@ -15,22 +16,6 @@ namespace ClsDatabase.Tests
     public class MoneyTests
     {
         private static readonly string Main = CConnString.connString;
-
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
-        // Runs one statement with @p0, @p1, ... bound, for the tables the library only reads.
-        private static void Exec(string conn, string sql, params object[] values)
-        {
-            manageDB db = new manageDB { connString = conn };
-            for (int i = 0; i < values.Length; i++)
-            {
-                db.comm.Parameters.AddWithValue("@p" + i, values[i]);
-            }
-            db.excuteSQL(sql);
-        }
 
         // A column's values in row order, or in rowId order where the SQL numbers its rows.
         private static string[] Col(object rows, string name)

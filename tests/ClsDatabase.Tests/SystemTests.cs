@@ -6,6 +6,7 @@ using ClsDatabase;
 using ClsDatabase.Model.DataBase;
 using taltanor.system;
 using Xunit;
+using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
@@ -16,11 +17,6 @@ namespace ClsDatabase.Tests
     [Collection("db")]
     public class SystemTests
     {
-        private static string Unique(string prefix)
-        {
-            return prefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-        }
-
         private static manageDB Db(string connString, params string[] nameValues)
         {
             manageDB db = new manageDB { connString = connString ?? CConnString.connString };
