@@ -190,7 +190,7 @@ namespace ClsDatabase.Tests
             Assert.Equal(3, messages.GetMessageCount(user));
             Assert.Equal(new[] { "t3", "t2" }, Column(messages.getUserMessages(user, 2, 1), "message_title"));
             Assert.Equal(new[] { "t1" }, Column(messages.getUserMessages(user, 2, 2), "message_title"));
-            Assert.Equal(1, messages.GetByUser_id(user).Count);
+            Assert.Single(messages.GetByUser_id(user));
 
             // Reading the newest with delete removes it, and the row is still readable.
             Assert.Equal("t3", messages.getUserNewMessage(user, true)["message_title"]);
@@ -219,7 +219,7 @@ namespace ClsDatabase.Tests
             new CDBUser().AddUser(d2, "1", up, "pw", "1", 0, "z");
             CDBTalk talk = new CDBTalk();
             Assert.Equal(new[] { d1, d2 }.OrderBy(s => s), talk.GetTalkUserList(up).ToTable().Rows.Cast<DataRow>().Select(r => r[0].ToString()).OrderBy(s => s));
-            Assert.Equal(0, talk.GetTalkFlag(d1).Count);
+            Assert.Empty(talk.GetTalkFlag(d1));
 
             talk.Add(d1, up, "hi");
             talk.Add(d1, up, "again");
@@ -227,7 +227,7 @@ namespace ClsDatabase.Tests
             Assert.InRange(when, DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
             talk.DeleteById((int)talk.GetTalkFlag(d1)[0]["id"]);
             talk.DeleteById((int)talk.GetTalkFlag(d1)[0]["id"]);
-            Assert.Equal(0, talk.GetTalkFlag(d1).Count);
+            Assert.Empty(talk.GetTalkFlag(d1));
         }
 
         [Fact]
@@ -237,15 +237,15 @@ namespace ClsDatabase.Tests
             CDBNotebook notebook = new CDBNotebook();
             notebook.Add(user, "q1");
             notebook.Add(user, "q2");
-            Assert.Equal(0, notebook.GetNotebookFlag(user).Count);
+            Assert.Empty(notebook.GetNotebookFlag(user));
 
             Db(null, "@u", user).excuteSQL("update [notebook] set answer='a' where user_id=@u and question='q2'");
             DataView unread = notebook.GetByUser_id(user);
             Assert.Equal("q2", unread[0]["question"]);
-            Assert.Equal(1, notebook.GetNotebookFlag(user).Count);
+            Assert.Single(notebook.GetNotebookFlag(user));
             notebook.UpdateStatusById((int)unread[0]["id"]);
-            Assert.Equal(0, notebook.GetNotebookFlag(user).Count);
-            Assert.Equal(0, notebook.GetByUser_id(user).Count);
+            Assert.Empty(notebook.GetNotebookFlag(user));
+            Assert.Empty(notebook.GetByUser_id(user));
         }
 
         [Fact]
