@@ -12,8 +12,6 @@ namespace ClsDatabase.Tests
     [Collection("db")]
     public class LuckyContentTests
     {
-        internal static string[] Col(DataTable dt, string column) => dt.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
-
         // lucky_no is unique and read back with Convert.ToInt16.
         static int lastNo = new Random(Guid.NewGuid().GetHashCode()).Next(1000, 30000);
 

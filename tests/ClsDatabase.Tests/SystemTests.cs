@@ -27,11 +27,6 @@ namespace ClsDatabase.Tests
             return db;
         }
 
-        private static string[] Column(DataTable dt, string name)
-        {
-            return dt.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
-        }
-
         private static string Talks(params string[] messages)
         {
             string user = Unique("p");
@@ -48,14 +43,14 @@ namespace ClsDatabase.Tests
             string user = Talks("a", "b", "c");
             string where = "user_id='" + user + "'";
             manageDB db = new manageDB();
-            Assert.Equal(new[] { "c", "b" }, Column(db.GetListByPageByWhere3("talk", "message", 2, 1, where, "message", "desc"), "message"));
+            Assert.Equal(new[] { "c", "b" }, Col(db.GetListByPageByWhere3("talk", "message", 2, 1, where, "message", "desc"), "message"));
             // The same object pages again; with no sort the rows come by ID.
-            Assert.Equal(new[] { "c" }, Column(db.GetListByPageByWhere3("talk", "message", 2, 2, where, "", ""), "message"));
+            Assert.Equal(new[] { "c" }, Col(db.GetListByPageByWhere3("talk", "message", 2, 2, where, "", ""), "message"));
             // An empty where pages the whole table.
             Assert.Single(db.GetListByPageByWhere3("talk", "id", 1, 1, "", "", "").Rows);
 
             // GetListByPageByWhere4 keeps parameters the caller added for its where.
-            Assert.Equal(new[] { "b" }, Column(Db(null, "@u", user).GetListByPageByWhere4("talk", "message", 1, 2, "user_id=@u", "message", "asc"), "message"));
+            Assert.Equal(new[] { "b" }, Col(Db(null, "@u", user).GetListByPageByWhere4("talk", "message", 1, 2, "user_id=@u", "message", "asc"), "message"));
             // A page size below 1 builds no statement.
             Assert.ThrowsAny<Exception>(() => new manageDB().GetListByPageByWhere3("talk", "id", 0, 1, where, "", ""));
         }
@@ -67,12 +62,12 @@ namespace ClsDatabase.Tests
             string where = "user_id='" + user + "'";
             manageDB db = new manageDB();
             DataSet page = db.GetListByPageByWhere("talk", "message", 2, 2, where, "message", "desc");
-            Assert.Equal(new[] { "a" }, Column(page.Tables[0], "message"));
+            Assert.Equal(new[] { "a" }, Col(page.Tables[0], "message"));
             Assert.Equal(3, Convert.ToInt32(page.Tables[1].Rows[0]["TotalRecord"]));
-            Assert.Equal(new[] { "c", "b" }, Column(db.GetListByPageByWhere("talk", "message", 2, 1, where, "message", "desc").Tables[0], "message"));
+            Assert.Equal(new[] { "c", "b" }, Col(db.GetListByPageByWhere("talk", "message", 2, 1, where, "message", "desc").Tables[0], "message"));
 
             page = new manageDB().GetListByPageByWhere2("talk", "message", 3, 1, where, "id", "asc");
-            Assert.Equal(new[] { "a", "b", "c" }, Column(page.Tables[0], "message"));
+            Assert.Equal(new[] { "a", "b", "c" }, Col(page.Tables[0], "message"));
             // Unlike the inline paging, the procedure needs a where.
             Assert.ThrowsAny<Exception>(() => new manageDB().GetListByPageByWhere("talk", "id", 1, 1, "", "id", "asc"));
         }
@@ -114,10 +109,10 @@ namespace ClsDatabase.Tests
             mail.insert(type, "smtp.a", "a@x", "p", "");
             mail.insert(type, "smtp.b", "b@x", "p", "0");
             mail.insert(type, "", "c@x", "p", "1");
-            Assert.Equal(new[] { "a@x", "b@x" }, Column(mail.loadSystemEmails(type, ""), "email_account").OrderBy(s => s).ToArray());
-            Assert.Equal(new[] { "a@x" }, Column(mail.loadSystemEmails(type, "1"), "email_account"));
+            Assert.Equal(new[] { "a@x", "b@x" }, Col(mail.loadSystemEmails(type, ""), "email_account").OrderBy(s => s).ToArray());
+            Assert.Equal(new[] { "a@x" }, Col(mail.loadSystemEmails(type, "1"), "email_account"));
 
-            string id = Column(mail.loadSystemEmails(type, "0"), "email_id").Single();
+            string id = Col(mail.loadSystemEmails(type, "0"), "email_id").Single();
             // Only enabled accounts are picked.
             Assert.All(Enumerable.Range(0, 20), i => Assert.Equal("1", mail.loadRandomSystemEmail()["is_use"]));
             mail.update(id, type, "smtp.b2", "b@x", "p", "1");
@@ -143,26 +138,26 @@ namespace ClsDatabase.Tests
             Db(CConnString.connString_money, "@u", old).excuteSQL("update [system_log] set add_time=dateadd(day,-3,getdate()) where user_id=@u");
 
             CDBSystemLog log = new CDBSystemLog();
-            Assert.Equal(new[] { ip2, ip1 }, Column(log.GetTopByUser_id(user), "ip"));
-            Assert.Equal(new[] { ip1, ip2 }.OrderBy(s => s), Column(log.GetUserIp(user), "ip").OrderBy(s => s));
-            Assert.Equal(new[] { far, near }.OrderBy(s => s), Column(log.GetTopSameLogByUser_id(user), "user_id").OrderBy(s => s));
+            Assert.Equal(new[] { ip2, ip1 }, Col(log.GetTopByUser_id(user), "ip"));
+            Assert.Equal(new[] { ip1, ip2 }.OrderBy(s => s), Col(log.GetUserIp(user), "ip").OrderBy(s => s));
+            Assert.Equal(new[] { far, near }.OrderBy(s => s), Col(log.GetTopSameLogByUser_id(user), "user_id").OrderBy(s => s));
             // The given list: each address counts, and only those.
-            Assert.Equal(new[] { far, near }.OrderBy(s => s), Column(log.GetTopSameLogByUser_id(user, ip1 + "," + ip2), "user_id").OrderBy(s => s));
-            Assert.Equal(new[] { far }, Column(log.GetTopSameLogByUser_id(user, ip2), "user_id"));
+            Assert.Equal(new[] { far, near }.OrderBy(s => s), Col(log.GetTopSameLogByUser_id(user, ip1 + "," + ip2), "user_id").OrderBy(s => s));
+            Assert.Equal(new[] { far }, Col(log.GetTopSameLogByUser_id(user, ip2), "user_id"));
             // No list: recent logs of every other user.
-            string[] others = Column(log.GetTopSameLogByUser_id(user, " "), "user_id");
+            string[] others = Col(log.GetTopSameLogByUser_id(user, " "), "user_id");
             Assert.NotEmpty(others);
             Assert.DoesNotContain(user, others);
 
             Assert.Equal(5, log.GetTopBylog_type(type).Rows.Count);
-            Assert.Equal(new[] { ip1 }, Column(log.GetTopByContent("%" + user), "ip"));
-            Assert.Equal(new[] { old, far }, Column(log.GetTop(2), "user_id"));
+            Assert.Equal(new[] { ip1 }, Col(log.GetTopByContent("%" + user), "ip"));
+            Assert.Equal(new[] { old, far }, Col(log.GetTop(2), "user_id"));
             Assert.Empty(log.GetTop(0).Rows);
 
-            string id = Column(log.GetTopByUser_id(near), "id").Single();
-            Assert.Contains(id, Column(log.GetAllip(), "id"));
+            string id = Col(log.GetTopByUser_id(near), "id").Single();
+            Assert.Contains(id, Col(log.GetAllip(), "id"));
             log.updatelogAddress(id, "city");
-            Assert.DoesNotContain(id, Column(log.GetAllip(), "id"));
+            Assert.DoesNotContain(id, Col(log.GetAllip(), "id"));
         }
 
         [Fact]
@@ -173,7 +168,7 @@ namespace ClsDatabase.Tests
             {
                 Db(null, "@ip", ip).excuteSQL("insert into [servicesip](ip) values(@ip)");
             }
-            Assert.Equal(new[] { ip1, ip2 }, Column(new CDBServicesIP().GetAll(), "ip").Where(ip => ip == ip1 || ip == ip2).ToArray());
+            Assert.Equal(new[] { ip1, ip2 }, Col(new CDBServicesIP().GetAll(), "ip").Where(ip => ip == ip1 || ip == ip2).ToArray());
         }
 
         [Fact]
@@ -188,8 +183,8 @@ namespace ClsDatabase.Tests
             Db(null, "@u", user).excuteSQL("update [message] set date_time=dateadd(day,message_type,'2030-01-01') where user_id=@u");
             Assert.Equal(3, messages.getUserMessagesCount(user));
             Assert.Equal(3, messages.GetMessageCount(user));
-            Assert.Equal(new[] { "t3", "t2" }, Column(messages.getUserMessages(user, 2, 1), "message_title"));
-            Assert.Equal(new[] { "t1" }, Column(messages.getUserMessages(user, 2, 2), "message_title"));
+            Assert.Equal(new[] { "t3", "t2" }, Col(messages.getUserMessages(user, 2, 1), "message_title"));
+            Assert.Equal(new[] { "t1" }, Col(messages.getUserMessages(user, 2, 2), "message_title"));
             Assert.Single(messages.GetByUser_id(user));
 
             // Reading the newest with delete removes it, and the row is still readable.
@@ -202,7 +197,7 @@ namespace ClsDatabase.Tests
             messages.DeleteById((int)newest["id"], Unique("other"));
             messages.DeleteByIds("", user);
             Assert.Equal(2, messages.getUserMessagesCount(user));
-            string ids = string.Join(",", Column(messages.getUserMessages(user, 5, 1), "id"));
+            string ids = string.Join(",", Col(messages.getUserMessages(user, 5, 1), "id"));
             messages.DeleteByIds(ids, Unique("other"));
             Assert.Equal(2, messages.getUserMessagesCount(user));
             messages.DeleteByIds(ids, user);

@@ -1,4 +1,6 @@
 using System;
+using System.Data;
+using System.Linq;
 using taltanor.system;
 
 namespace ClsDatabase.Tests
@@ -23,6 +25,12 @@ namespace ClsDatabase.Tests
                 db.comm.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
             }
             db.excuteSQL(sql);
+        }
+
+        // A column's values as text, in row order.
+        public static string[] Col(DataTable dt, string column)
+        {
+            return dt.Rows.Cast<DataRow>().Select(r => r[column].ToString()).ToArray();
         }
     }
 }
