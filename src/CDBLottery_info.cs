@@ -319,11 +319,11 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
 
             db.comm.Parameters.Add("@lottery_type", SqlDbType.NVarChar).Value = lotteryType;
-            db.comm.Parameters.Add("@start_open_time", SqlDbType.DateTime).Value = startOpenTime;
-            db.comm.Parameters.Add("@end_open_time", SqlDbType.DateTime).Value = endOpenTime;
+            db.comm.Parameters.Add("@start_open_time", SqlDbType.DateTime).Value = (object)startOpenTime ?? DBNull.Value;
+            db.comm.Parameters.Add("@end_open_time", SqlDbType.DateTime).Value = (object)endOpenTime ?? DBNull.Value;
 
             // The range takes the start and leaves out the end, so adjacent ranges never share a
-            // draw. A null bound is passed as the value itself and not as DBNull.
+            // draw. A null bound is sent as NULL, which no open_time matches.
             string query = "SELECT id,lottery_type,open_number,expect_number,open_time FROM [lottery_info] WHERE lottery_type=@lottery_type AND @start_open_time<=open_time AND open_time<@end_open_time ORDER BY open_time DESC";
 
             return db.getDataTable(query);

@@ -19,9 +19,8 @@ namespace ClsDatabase
             List<LuckyData> lsLuckyData = new List<LuckyData>();
             foreach (DataRow drow in dt.Rows)
             {
-                // Convert.ToInt16 fails on any value above 32767.
-                int luckyNum = Convert.ToInt16(drow["lucky_num"].ToString());
-                int luckyNo = Convert.ToInt16(drow["lucky_no"].ToString());
+                int luckyNum = Convert.ToInt32(drow["lucky_num"].ToString());
+                int luckyNo = Convert.ToInt32(drow["lucky_no"].ToString());
                 string luckyType = drow["lucky_type"].ToString();
                 string luckyMoney = drow["lucky_money"].ToString();
                 for (int i = 0; i < luckyNum; i++)

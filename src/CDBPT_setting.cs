@@ -109,9 +109,8 @@ namespace ClsDatabase
         }
 
         /// <summary>
-        /// Back-office page: both lookups below use the indexer, so a game row whose pt_language is
-        /// not in loadLanguageMap, or whose pt_menu_code is not an active menu, throws
-        /// KeyNotFoundException and fails the whole page.
+        /// Back-office page: a game row whose pt_language is not in loadLanguageMap, or whose
+        /// pt_menu_code is not an active menu, shows that name blank.
         /// </summary>
         public PTSettingAllPage loadBackPTSetting(string ptMenuCode, string ptCode, string playName, string isNew, string isHot, string status, int pageSize, int pageIndex)
         {
@@ -134,9 +133,9 @@ namespace ClsDatabase
                     ptSettingView.ptName = dr["pt_name"].ToString();
                     ptSettingView.ptCode = dr["pt_code"].ToString();
                     ptSettingView.ptUrl = dr["pt_url"].ToString();
-                    ptSettingView.ptLanguage = languageMap[dr["pt_language"].ToString()];
+                    ptSettingView.ptLanguage = languageMap.TryGetValue(dr["pt_language"].ToString(), out string language) ? language : "";
                     ptSettingView.ptMenuCode = dr["pt_menu_code"].ToString();
-                    ptSettingView.ptMenuName = ptMenuMap[dr["pt_menu_code"].ToString()];
+                    ptSettingView.ptMenuName = ptMenuMap.TryGetValue(dr["pt_menu_code"].ToString(), out string menuName) ? menuName : "";
                     ptSettingView.playCode = dr["play_code"].ToString();
                     ptSettingView.playName = dr["play_name"].ToString();
                     // Flag columns are compared as the text "1"; any other value, NULL included,

@@ -67,23 +67,24 @@ namespace ClsDatabase
             string sql = "";
             string sqlstr = beginTime;
             string endsql = endTime;
+            // Without a begin time the bets are not limited by time.
+            string timeWhere = "";
             if (sqlstr != null)
             {
                 this.db.comm.Parameters.AddWithValue("@beginTime", sqlstr);
                 this.db.comm.Parameters.AddWithValue("@endTime", endsql);
+                timeWhere = "date_time between @beginTime and @endTime and ";
             }
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
-            this.db.comm.Parameters.Add("@lottery_type",SqlDbType.VarChar).Value = lottery_type;
-            if (lottery_type != null)
+            this.db.comm.Parameters.Add("@lottery_type",SqlDbType.VarChar).Value = (object)lottery_type ?? DBNull.Value;
+            // "0" or no type lists every type.
+            if (lottery_type == null || lottery_type == "0")
             {
-                if (lottery_type == "0")
-                {
-                    sql = "select * from " + CTableName.GetlotteryBetTableName() + " where date_time between @beginTime and @endTime and user_id=@user_id order by id desc";
-                }
-                else
-                {
-                    sql = "select * from " + CTableName.GetlotteryBetTableName() + " where date_time between @beginTime and @endTime and user_id=@user_id and lottery_type=@lottery_type order by id desc";
-                }
+                sql = "select * from " + CTableName.GetlotteryBetTableName() + " where " + timeWhere + "user_id=@user_id order by id desc";
+            }
+            else
+            {
+                sql = "select * from " + CTableName.GetlotteryBetTableName() + " where " + timeWhere + "user_id=@user_id and lottery_type=@lottery_type order by id desc";
             }
             if (orderId != null && orderId != "")
             {
@@ -93,6 +94,8 @@ namespace ClsDatabase
             }
             if (action == "chedanList")
             {
+                this.db.comm.Parameters.Clear();
+                this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
                 sql = "select * from " + CTableName.GetlotteryBetTableName() + " where [user_id]=@user_id and [status]='否'";
             }
 

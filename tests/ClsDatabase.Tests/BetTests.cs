@@ -47,6 +47,11 @@ namespace ClsDatabase.Tests
             Twice(3, () => bets.betList(from, to, u, "0", "", null));
             Twice(1, () => bets.betList(from, to, u, "0", u + "3", null));
             Twice(2, () => bets.betList(from, to, u, "0", null, "chedanList"));
+            Twice(2, () => bets.betList(from, to, u, "0", u + "3", "chedanList"));
+            Twice(2, () => bets.betList(null, null, u, null, null, "chedanList"));
+            // No begin time: every bet of the type; no type: every type.
+            Lot.Is(bets.betList(null, null, u, "1", null, null), "order_id", u + "2", u + "1");
+            Twice(3, () => bets.betList(from, to, u, null, null, null));
             Twice(1, () => bets.GetOrderByorderid(u + "1"));
             Twice(1, () => bets.GetOrder(" " + u + "1 "));
             Twice(1, () => bets.GetBettingRecordDetail(u, u + "1"));

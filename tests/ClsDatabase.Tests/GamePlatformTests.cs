@@ -58,6 +58,8 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { item + "1", item + "2" }, back.rows.Select(r => r.Item_ID));
             Assert.Equal(new[] { "英文老虎机", "简体中文老虎机" }, back.rows.Select(r => r.ptLanguage + r.ptMenuName));
             Assert.Equal(new[] { item + "3" }, games.loadBackMGSetting(type, menu, "", "", "", "", "", 2, 2).rows.Select(r => r.Item_ID));
+            Run(CConnString.connString, "update mg_setting set pt_language='XX' where Item_ID=@p0", item + "3");
+            Assert.Equal(new[] { "老虎机" }, games.loadBackMGSetting(type, menu, "", "", "", "", "", 2, 2).rows.Select(r => r.ptLanguage + r.ptMenuName));
             MGSettingPage front = games.loadFrontMGSetting(type, menu, "", "1", 1, 1);
             Assert.Equal(new[] { 2, 2 }, new[] { front.total, front.totalPage });
             Assert.Equal("a.png", front.rows.Single().Button_Image_Name);
@@ -109,6 +111,9 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { "葡萄牙真人", "英文真人" }, back("", 1).rows.Select(r => r.ptLanguage + r.ptMenuName));
             Assert.Equal(new[] { code + "3" }, back("", 2).rows.Select(r => r.ptCode));
             Assert.Equal(new[] { code + "2" }, back("Play2", 1).rows.Select(r => r.ptCode));
+            // A language the map lacks shows blank, and the page still lists the row.
+            Run(CConnString.connString, "update pt_setting set pt_language='' where pt_code=@p0", code + "3");
+            Assert.Equal(new[] { "真人" }, back("", 2).rows.Select(r => r.ptLanguage + r.ptMenuName));
             PTSettingPage front = games.loadFrontPTSetting(menu, "", "1", 1, 2);
             Assert.Equal(new[] { 2, 2 }, new[] { front.total, front.totalPage });
             Assert.Equal(code + "3x", front.rows.Single().playCode);

@@ -84,6 +84,7 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { 1, 0 }, new[] { info.loadLHCOpenRecordTotal(lhc), info.loadLHCOpenRecordTotal("2") });
             // The start is in the range and the end is not.
             Lot.Is(info.GetDataBylottery_opentime(t, Day, Day.AddDays(1)), "expect_number", "2", "1");
+            Assert.Empty(info.GetDataBylottery_opentime(t, null, Day.AddDays(1)).Rows);
             Lot.Is(info.GetBylottery_type(t), "open_time", Day.AddDays(1).ToString("yyyy-MM-dd"), Day.ToString("yyyy-MM-dd"));
             Lot.Is(info.GetTopBylottery_type2(2, t), "expect_number", "2", "3");
 
@@ -212,6 +213,7 @@ namespace ClsDatabase.Tests
             Setting("4", 5002, "ox", 1m, pan);
             Setting("4", 5102, "ox", 1m, pan);
             Setting("4", 5701, "tiger", 8m, pan);
+            Setting("10", 5101, "rat", 9m, pan);
             DataTable rates = setting.getLHCRates(5000, pan, true);
             Lot.Is(rates, "betName", "rat", "tiger");
             Assert.Equal(new object[] { 5601, 7m, 2m, 5701, 0 }, new[] { rates.Rows[0]["betId6"], rates.Rows[0]["betRate6"], rates.Rows[0]["betRateMore"], rates.Rows[1]["betId"], rates.Rows[1]["betId1"] });
