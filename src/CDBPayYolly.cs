@@ -15,8 +15,7 @@ namespace ClsDatabase
         private taltanor.system.manageDB db = new taltanor.system.manageDB();
 
         /// <summary>
-        /// Shared by every instance and mutated outside the lock during reload, so concurrent
-        /// callers can see a partly filled map.
+        /// Shared by every instance; read and reloaded under symObj.
         /// </summary>
         public static Dictionary<string, string> ht = new Dictionary<string, string>();
 
@@ -45,35 +44,35 @@ namespace ClsDatabase
                 }
                 ht.Clear();
                 last_update_time = DateTime.Now;
-            }
 
-            // Only rows with payment_system 'zhipay' are loaded; an id outside those rows always
-            // costs a fresh query and still returns null.
-            string sql = @"select Mer_code, Mer_key from bank where payment_system='zhipay' ";
-            db.comm.Parameters.Clear();
-            DataTable dt = db.getDataTable(sql);
-            if (dt != null && dt.Rows.Count > 0)
-            {
-                foreach (DataRow dr in dt.Rows)
+                // Only rows with payment_system 'zhipay' are loaded; an id outside those rows always
+                // costs a fresh query and still returns null.
+                string sql = @"select Mer_code, Mer_key from bank where payment_system='zhipay' ";
+                db.comm.Parameters.Clear();
+                DataTable dt = db.getDataTable(sql);
+                if (dt != null && dt.Rows.Count > 0)
                 {
-                    string key = dr["Mer_code"].ToString().Trim();
-                    string val = dr["Mer_key"].ToString().Trim();
-                    // Duplicate Mer_code values keep the first row read; later duplicates are
-                    // ignored rather than throwing from Add.
-                    if (!ht.ContainsKey(key))
+                    foreach (DataRow dr in dt.Rows)
                     {
-                        ht.Add(key, val);
+                        string key = dr["Mer_code"].ToString().Trim();
+                        string val = dr["Mer_key"].ToString().Trim();
+                        // Duplicate Mer_code values keep the first row read; later duplicates are
+                        // ignored rather than throwing from Add.
+                        if (!ht.ContainsKey(key))
+                        {
+                            ht.Add(key, val);
+                        }
                     }
+                    string found;
+                    if (ht.TryGetValue(yollyId, out found))
+                    {
+                        return found;
+                    }
+                    return null;
                 }
-                string found;
-                if (ht.TryGetValue(yollyId, out found))
-                {
-                    return found;
-                }
+
                 return null;
             }
-
-            return null;
         }
 
 

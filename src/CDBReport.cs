@@ -130,13 +130,18 @@ namespace ClsDatabase
         /// <param name="startDate"></param>
         /// <param name="endDate"></param>
         /// <returns></returns>
-        public int loadReportCount(string userId, DateTime startDate, DateTime endDate)
+        public int loadReportCount(string userId, DateTime startDate, DateTime endDate, string searchUserId = null)
         {
-            // Counts the direct members under userId. The filter on user_up turns the left join
-            // into an inner join in effect. It does not exclude is_xuxian members and does not
-            // count userId's own rows, so it can differ from the rows loadUserReoports lists.
-            string strSql = @"SELECT COUNT(1) FROM (SELECT a.user_id FROM [report] AS a LEFT JOIN [user] AS b ON a.user_id=b.user_id WHERE user_up=@userId AND a.date_time BETWEEN @start AND @end GROUP BY a.user_id ) AS c";
+            // Counts the members loadUserReoports lists: userId and its direct members, without
+            // is_xuxian ones, and only searchUserId when one is given.
+            string strSql = @"SELECT COUNT(1) FROM (SELECT a.user_id FROM [report] AS a INNER JOIN [user] AS b ON a.user_id=b.user_id WHERE (user_up=@userId OR a.user_id=@userId) AND b.is_xuxian='否' AND isnull(a.user_id,'')<>'' AND a.date_time BETWEEN @start AND @end ";
             db.comm.Parameters.Clear();
+            if (!string.IsNullOrEmpty(searchUserId))
+            {
+                strSql += " AND a.user_id=@searchUserId ";
+                db.comm.Parameters.AddWithValue("@searchUserId", searchUserId);
+            }
+            strSql += "GROUP BY a.user_id ) AS c";
             db.comm.Parameters.AddWithValue("@start", startDate);
             db.comm.Parameters.AddWithValue("@end", endDate);
             db.comm.Parameters.AddWithValue("@userId", userId);
@@ -170,7 +175,7 @@ namespace ClsDatabase
             ReportPage rp = new ReportPage();
             try
             {
-                int total = loadReportCount(userId, startDate, endDate);
+                int total = loadReportCount(userId, startDate, endDate, searchUserId);
                 // The row numbers are assigned inside the filtered, grouped set, so the search
                 // filter must be appended before the group by that follows.
                 string strSql = @"select m.*,n.user_type from (select * from (select row_number() over(order by a.user_id) as rowId, a.user_id, 
@@ -402,12 +407,10 @@ namespace ClsDatabase
                             rv.id = dr["user_id"].ToString();
                             rv.userId = dr["user_id"].ToString();
                             rv.userTypeName = Function.getUserTypeName(dr["user_type"].ToString());
-                            // Each row shows the member's own deposits, withdrawals and rebate,
-                            // while the footer sums the team columns below. So the subtotal is not
-                            // the sum of the columns displayed.
-                            rv.chongzhi = Convert.ToDecimal(dr["chongzhi"]);
-                            rv.tixian = Convert.ToDecimal(dr["tixian"]);
-                            rv.returnPoint = Convert.ToDecimal(dr["return_point"]);
+                            // Each row shows the team columns that the footer sums below.
+                            rv.chongzhi = Convert.ToDecimal(dr["chongzhi_tuandui"]);
+                            rv.tixian = Convert.ToDecimal(dr["tixian_tuandui"]);
+                            rv.returnPoint = Convert.ToDecimal(dr["return_point_tuandui"]);
                             rv.betMoney = Convert.ToDecimal(dr["bet_tuandui"]);
                             rv.betAcount = Convert.ToDecimal(dr["acount_tuandui"]);
                             rv.caijin_tuandui = Convert.ToDecimal(dr["caijin_tuandui"]);

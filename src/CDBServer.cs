@@ -24,9 +24,7 @@ namespace ClsDatabase
             DataTable dt = db.getDataTable(strSql);
             if (dt.Rows.Count > 0)
             {
-                // The value goes through string parsing, which relies on the current culture and
-                // can drop milliseconds.
-                currentTime = DateTime.Parse(dt.Rows[0]["currentTime"].ToString());
+                currentTime = Convert.ToDateTime(dt.Rows[0]["currentTime"]);
             }
             return currentTime;
         }

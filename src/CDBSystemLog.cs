@@ -83,8 +83,8 @@ namespace ClsDatabase
             db.comm.Parameters["@add_time"].Value = adddate.ToString("yyyy-MM-dd 00:00:00");
 
             string sql = "select top 100 [id],[user_id],[log_type],[detail],[ip],[add_time] from system_log where [user_id]<>@user_id and add_time>@add_time";
-			// With no ips, the filter is dropped, and the query returns recent logs of all other
-			// users.
+			// With no ips, the user's own addresses are read from the log, as
+			// GetTopSameLogByUser_id(user_id) does.
 			if (!string.IsNullOrWhiteSpace(ips))
             {
                 // Each comma-separated IP becomes its own parameter: @ip0,@ip1,...
@@ -96,6 +96,10 @@ namespace ClsDatabase
                     param += (i > 0 ? "," : "") + "@ip" + i;
                 }
                 sql += " and ip in (" + param + ")";
+            }
+            else
+            {
+                sql += " and ip in (select ip from system_log where [user_id]=@user_id group by ip)";
             }
             return db.getDataTable(sql);
         }

@@ -59,13 +59,16 @@ namespace ClsDatabase
 
             string sql = "SELECT [config_name],[config_value] FROM [system_config]";
             DataView dv = db.getDataView(sql);
-            // Clearing before refilling means concurrent readers can briefly see a partial cache,
-            // and a duplicate config_name makes Add throw midway.
-            ht.Clear();
-
-            foreach (DataRow dr in dv.Table.Rows)
+            // Refills run one at a time; readers can briefly see a partial cache, and a duplicate
+            // config_name makes Add throw midway.
+            lock (ht.SyncRoot)
             {
-                ht.Add(dr["config_name"].ToString(), dr["config_value"].ToString());
+                ht.Clear();
+
+                foreach (DataRow dr in dv.Table.Rows)
+                {
+                    ht.Add(dr["config_name"].ToString(), dr["config_value"].ToString());
+                }
             }
             return dv;
         }
@@ -113,9 +116,11 @@ namespace ClsDatabase
             {
                 return 8;
             }
-            // A non-numeric setting leaves result at 0, not 8, because TryParse writes 0 on
-            // failure.
-            int.TryParse(sDefault_user_level, out result);
+            // A non-numeric setting gives the default 8 too.
+            if (!int.TryParse(sDefault_user_level, out result))
+            {
+                return 8;
+            }
             return result;
         }
         public string GetDefault_user_up_id()

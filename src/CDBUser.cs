@@ -876,7 +876,8 @@ namespace ClsDatabase
         {
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@user_id", userId);
-            string strSQL = "update [user] set is_xuxian=N'是' where [user_id]=@user_id";
+            db.comm.Parameters.AddWithValue("@is_xuxian", is_xuxian);
+            string strSQL = "update [user] set is_xuxian=@is_xuxian where [user_id]=@user_id";
             db.excuteSQL(strSQL);
         }
         public void UpdateLottery_pan(string userId, string lottery_pan, string server_zone)

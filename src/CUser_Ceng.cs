@@ -26,8 +26,8 @@ namespace ClsDatabase
                 if (timespan.TotalMinutes < 5.0 && ht.Count > 0 && ht.ContainsKey(cenName)) {
                     return ht[cenName];
                 }
-                // The shared dictionary is emptied under the lock, but it is public and static, so
-                // code outside the lock can read it while it is being refilled.
+                // The shared dictionary is emptied and refilled under the lock, but it is public and
+                // static, so code outside this class can read it while it is being refilled.
                 ht.Clear();
                 // The timestamp is reset before the query runs, so a failed load still counts as
                 // fresh for the next five minutes.
@@ -57,10 +57,10 @@ namespace ClsDatabase
                         }
                     }
                 }
+                // Throws KeyNotFoundException when the tier is not in user_cen, including the
+                // "A00001" fallback.
+                return ht[cenName];
             }
-            // This read is outside the lock and throws KeyNotFoundException when the tier is not
-            // in user_cen, including the "A00001" fallback.
-            return ht[cenName];
         }
 
 

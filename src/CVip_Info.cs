@@ -74,10 +74,10 @@ namespace ClsDatabase
                         }
                     }
                 }
+                // If the name is still absent after a reload, the indexer throws
+                // KeyNotFoundException.
+                return ht[vipName];
             }
-            // This read happens outside the lock. If the name is still absent after a reload, the
-            // indexer throws KeyNotFoundException.
-            return ht[vipName];
         }
 
         /// <summary>

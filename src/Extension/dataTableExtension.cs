@@ -70,7 +70,8 @@ namespace ClsDatabase.Extension
         public static XDocument ToXml(this DataTable dataTable, string rootName)
         {
             XDocument xml = new XDocument { Declaration = new XDeclaration("1.0", "utf-8", "") };
-            xml.Add(new XElement(rootName));
+            // An empty root name takes "DocumentElement", the root DataTable.WriteXml gives a table.
+            xml.Add(new XElement(string.IsNullOrEmpty(rootName) ? "DocumentElement" : rootName));
             foreach (DataRow row in dataTable.Rows)
             {
                 // Each row becomes one element named after the table, so the table needs a valid

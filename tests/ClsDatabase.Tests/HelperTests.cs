@@ -59,6 +59,8 @@ namespace ClsDatabase.Tests
             Assert.Equal("Ann", people[0].Element("name").Value);
             Assert.Equal("", people[1].Element("name").Value);
             Assert.Equal("40", people[1].Element("age").Value);
+            // An empty root name still gives a document of the rows.
+            Assert.Equal(2, dt.ToXml("").Root.Elements("person").Count());
         }
 
         [Fact]

@@ -58,6 +58,13 @@ namespace ClsDatabase.Tests
             Assert.Equal("20.00", cen.getUserCengCache(b).betMoneyMin);
             Assert.Equal("11.00", cen.getUserCengCache(a).betMoneyMin);
             Assert.Throws<KeyNotFoundException>(() => cen.getUserCengCache(Unique("none")));
+            // A tier just added is found while misses on other threads reload the cache.
+            Race(400, i =>
+            {
+                string n = Unique("c");
+                if (i % 2 == 0) AddTier(n, 1);
+                Assert.Equal(i % 2 == 0, Record.Exception(() => new CUser_Ceng().getUserCengCache(n)) == null);
+            });
         }
 
         [Fact]

@@ -78,6 +78,8 @@ namespace ClsDatabase.Tests
             CDBUser users = new CDBUser();
             users.AddGuestUser(id, id, "TEST", "up", "guest", "pw", "pm", "1", "1");
             Assert.Equal(new object[] { "是", "A", 2000m }, users.GetUserInfos(id, "is_xuxian,lottery_pan,user_money").Values.ToArray());
+            users.UpdateIs_xuxian(id, "否");
+            Assert.Equal("否", users.getUserInfo(id, "is_xuxian"));
             Assert.Null(users.GetUserInfos(Unique("none"), "user_id"));
             Assert.Equal("guest", users.getUserInfo(id, "user_name"));
             Assert.Equal("", users.getUserInfoByUser_number(Unique("none"), "user_type"));
@@ -258,6 +260,13 @@ namespace ClsDatabase.Tests
             Assert.Equal("c2", vip.getVipConfigCache(n2).vipCode);
             Assert.Equal("c1b", vip.getVipConfigCache(n1).vipCode);
             Assert.Throws<KeyNotFoundException>(() => vip.getVipConfigCache(Unique("none")));
+            // A tier just added is found while misses on other threads reload the cache.
+            Race(400, i =>
+            {
+                string n = Unique("v");
+                if (i % 2 == 0) new CDBVip_Info().addVipConfig("c", n, "1", "0.1", "10", "1", "2", "3", "k", "4");
+                Assert.Equal(i % 2 == 0, Record.Exception(() => new CDBVip_Info().getVipConfigCache(n)) == null);
+            });
             vip.deleteVipConfig(id);
             Assert.Null(vip.getVipInfoById(id));
             Assert.Null(vip.loadVipConfigs(n1));

@@ -225,6 +225,12 @@ namespace ClsDatabase.Tests
             Assert.Equal("key2", yolly.getYollyKey(code));   // the miss reloaded every key
             Assert.Null(yolly.getYollyKey(""));
             Assert.Null(yolly.getYollyKey(Unique("m")));
+            // Misses on several threads at once reload the map one at a time.
+            for (int i = 0; i < 300; i++)
+            {
+                AddBank(Unique("m"), "智付", "", "否", "zhipay");
+            }
+            Race(1000, i => Assert.Null(new CDBPayYolly().getYollyKey(Unique("m"))));
         }
 
         [Fact]

@@ -70,10 +70,12 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { "小计", "总计" }, page.footer.Select(r => r.userTypeName));
             Assert.Equal(new[] { 130m, 950m }, page.footer.Select(r => r.betMoney));
             Assert.Equal(50m, page.footer[0].chongzhi);
-            // The count and the total take the direct members, virtual ones too, but not the agent.
+            // The count takes the rows the pages list: the agent and its members, not the virtual one.
             Assert.Equal(new[] { 3, 2 }, new[] { page.total, page.totalpage });
             Assert.Equal(new[] { p + "c" }, report.loadUserReoports(p + "a", "", day, end, 2, 2).rows.Select(r => r.userId));
-            Assert.Equal(new[] { p + "b" }, report.loadUserReoports(p + "a", p + "b", day, end, 2, 1).rows.Select(r => r.userId));
+            ReportPage found = report.loadUserReoports(p + "a", p + "b", day, end, 2, 1);
+            Assert.Equal(new[] { p + "b" }, found.rows.Select(r => r.userId));
+            Assert.Equal(1, found.total);
 
             ReportPage none = report.loadUserReoports(p + "a", p + "x", day, end, 2, 1);
             Assert.Equal(0, none.rows.Count + none.footer.Count);
@@ -98,6 +100,8 @@ namespace ClsDatabase.Tests
             Assert.Equal(new[] { "本页小计", "总合计" }, page.footer.Select(r => r.userTypeName));
             Assert.Equal(new[] { 50m, 60m }, page.footer.Select(r => r.betMoney));
             Assert.Equal(new[] { 10m, 15m }, page.footer.Select(r => r.chongzhi));
+            // Rows show the team columns that the footer sums.
+            Assert.Equal(new[] { 5m, 5m }, page.rows.Select(r => r.chongzhi));
             Assert.Equal(new[] { date(0) }, report.loadUserEveryDayReport(user, day, day.AddDays(2), 2, 2).rows.Select(r => r.dateTime));
 
             ReportPage none = report.loadUserEveryDayReport(user + "x", day, day.AddDays(2), 2, 1);

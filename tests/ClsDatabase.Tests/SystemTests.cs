@@ -49,8 +49,10 @@ namespace ClsDatabase.Tests
             // An empty where pages the whole table.
             Assert.Single(db.GetListByPageByWhere3("talk", "id", 1, 1, "", "", "").Rows);
 
-            // GetListByPageByWhere4 keeps parameters the caller added for its where.
-            Assert.Equal(new[] { "b" }, Col(Db(null, "@u", user).GetListByPageByWhere4("talk", "message", 1, 2, "user_id=@u", "message", "asc"), "message"));
+            // GetListByPageByWhere4 keeps parameters the caller added for its where, and pages again.
+            manageDB withUser = Db(null, "@u", user);
+            Assert.Equal(new[] { "b" }, Col(withUser.GetListByPageByWhere4("talk", "message", 1, 2, "user_id=@u", "message", "asc"), "message"));
+            Assert.Equal(new[] { "c" }, Col(withUser.GetListByPageByWhere4("talk", "message", 1, 3, "user_id=@u", "message", "asc"), "message"));
             // A page size below 1 builds no statement.
             Assert.ThrowsAny<Exception>(() => new manageDB().GetListByPageByWhere3("talk", "id", 0, 1, where, "", ""));
         }
@@ -66,8 +68,9 @@ namespace ClsDatabase.Tests
             Assert.Equal(3, Convert.ToInt32(page.Tables[1].Rows[0]["TotalRecord"]));
             Assert.Equal(new[] { "c", "b" }, Col(db.GetListByPageByWhere("talk", "message", 2, 1, where, "message", "desc").Tables[0], "message"));
 
-            page = new manageDB().GetListByPageByWhere2("talk", "message", 3, 1, where, "id", "asc");
-            Assert.Equal(new[] { "a", "b", "c" }, Col(page.Tables[0], "message"));
+            db = new manageDB();
+            Assert.Equal(new[] { "a", "b", "c" }, Col(db.GetListByPageByWhere2("talk", "message", 3, 1, where, "id", "asc").Tables[0], "message"));
+            Assert.Equal(new[] { "c" }, Col(db.GetListByPageByWhere2("talk", "message", 2, 2, where, "id", "asc").Tables[0], "message"));
             // Unlike the inline paging, the procedure needs a where.
             Assert.ThrowsAny<Exception>(() => new manageDB().GetListByPageByWhere("talk", "id", 1, 1, "", "id", "asc"));
         }
@@ -99,6 +102,13 @@ namespace ClsDatabase.Tests
             // From the cache names are taken as given, so a lower-case name misses.
             Assert.Equal(new[] { name }, config.GetInfo(true, name, name.ToLower()).Keys.ToArray());
             Assert.Equal("2", config.GetInfo(true, name)[name]);
+
+            // Loads on several threads at once refill the cache one at a time.
+            for (int i = 0; i < 300; i++)
+            {
+                config.UpdateSystem_Value("t", Unique("CFG"), "1");
+            }
+            Race(400, i => new CDBSystem_config().GetInfo());
         }
 
         [Fact]
@@ -132,6 +142,7 @@ namespace ClsDatabase.Tests
             string ip1 = Unique("i"), ip2 = Unique("i"), type = Unique("t");
             CDBSystemLog.addlog(user, type, "login " + user, ip1);
             CDBSystemLog.addlog(user, type, "login", ip2);
+            CDBSystemLog.addlog(Unique("o"), Unique("t"), "x", Unique("i"));
             CDBSystemLog.addlog(near, type, "x", ip1);
             CDBSystemLog.addlog(far, type, "x", ip2);
             CDBSystemLog.addlog(old, type, "x", ip1);
@@ -144,10 +155,8 @@ namespace ClsDatabase.Tests
             // The given list: each address counts, and only those.
             Assert.Equal(new[] { far, near }.OrderBy(s => s), Col(log.GetTopSameLogByUser_id(user, ip1 + "," + ip2), "user_id").OrderBy(s => s));
             Assert.Equal(new[] { far }, Col(log.GetTopSameLogByUser_id(user, ip2), "user_id"));
-            // No list: recent logs of every other user.
-            string[] others = Col(log.GetTopSameLogByUser_id(user, " "), "user_id");
-            Assert.NotEmpty(others);
-            Assert.DoesNotContain(user, others);
+            // No list: the addresses the user logged from.
+            Assert.Equal(new[] { far, near }.OrderBy(s => s), Col(log.GetTopSameLogByUser_id(user, " "), "user_id").OrderBy(s => s));
 
             Assert.Equal(5, log.GetTopBylog_type(type).Rows.Count);
             Assert.Equal(new[] { ip1 }, Col(log.GetTopByContent("%" + user), "ip"));

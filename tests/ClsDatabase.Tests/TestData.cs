@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using taltanor.system;
 
 namespace ClsDatabase.Tests
@@ -25,6 +26,12 @@ namespace ClsDatabase.Tests
                 db.comm.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
             }
             db.excuteSQL(sql);
+        }
+
+        // Runs step(0) to step(count - 1), up to eight at once.
+        public static void Race(int count, Action<int> step)
+        {
+            Parallel.For(0, count, new ParallelOptions { MaxDegreeOfParallelism = 8 }, step);
         }
 
         // A column's values as text, in row order.

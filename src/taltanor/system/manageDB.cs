@@ -198,6 +198,7 @@ namespace taltanor.system
                 log.Error(ex);
                 log.Error("sql 出错:" + sql);
                 printParameter(sql);
+                closeDB();
                 throw new Exception(ex.ToString());
 
             }
@@ -343,6 +344,11 @@ namespace taltanor.system
             {
                 sql = string.Format("SELECT * FROM(SELECT {0},ROW_NUMBER() OVER(ORDER BY {1}) AS IDRank FROM {2} where {3}) AS IDWithRowNumber WHERE IDRank > @BeginID AND IDRank <= @EndID ", fields, by, tableName, strWhere, pageSize, pageIndex - 1, pageSize, pageIndex);
             }
+            // The caller's parameters for the where stay; only an earlier page's bounds go.
+            foreach (SqlParameter p in parameter)
+            {
+                if (comm.Parameters.Contains(p.ParameterName)) comm.Parameters.RemoveAt(p.ParameterName);
+            }
             comm.Parameters.AddRange(parameter);
             return this.getDataTable(sql);
         }
@@ -404,6 +410,7 @@ namespace taltanor.system
             parameter[4].Value = PageSize;
             parameter[5].Value = PageIndex;
             parameter[6].Value = 1;
+            comm.Parameters.Clear();
             comm.Parameters.AddRange(parameter);
             string serverce = "PROCE_PAGECHANGE";
             DataSet ds = new DataSet();
@@ -499,7 +506,7 @@ namespace taltanor.system
                 openDB();
                 comm.CommandType = CommandType.Text;
                 comm.CommandText = sql;
-                int.TryParse(comm.ExecuteScalar().ToString().ToString(), out strObj);
+                int.TryParse(Convert.ToString(comm.ExecuteScalar()), out strObj);
             }
             catch (Exception ex)
             {
@@ -527,7 +534,7 @@ namespace taltanor.system
                 openDB();
                 comm.CommandType = CommandType.Text;
                 comm.CommandText = sql;
-                decimal.TryParse(comm.ExecuteScalar().ToString().ToString(), out decObj);
+                decimal.TryParse(Convert.ToString(comm.ExecuteScalar()), out decObj);
             }
             catch (Exception ex)
             {
