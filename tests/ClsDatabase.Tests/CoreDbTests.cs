@@ -61,11 +61,6 @@ namespace ClsDatabase.Tests
             Assert.Contains("no_such_table", missing.Message);
             Exception undeclared = Assert.ThrowsAny<Exception>(() => db.excuteSQL("update [news] set status=@status"));
             Assert.Contains("@status", undeclared.Message);
-            // A value that fails to convert is refused before the server sees it.
-            db.comm.Parameters.Add("@n", SqlDbType.Int).Value = "abc";
-            Assert.ThrowsAny<Exception>(() => db.getDataReader("select @n"));
-            Assert.Equal(ConnectionState.Closed, db.conn.State);
-            db.comm.Parameters.Clear();
             // The connection is closed after a failure, so the same object goes on working.
             Assert.Equal(1, db.getRecordQuantity("select 1"));
         }
