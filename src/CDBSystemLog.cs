@@ -83,8 +83,7 @@ namespace ClsDatabase
             db.comm.Parameters["@add_time"].Value = adddate.ToString("yyyy-MM-dd 00:00:00");
 
             string sql = "select top 100 [id],[user_id],[log_type],[detail],[ip],[add_time] from system_log where [user_id]<>@user_id and add_time>@add_time";
-			// With no ips, the user's own addresses are read from the log, as
-			// GetTopSameLogByUser_id(user_id) does.
+			// With no ips, GetTopSameLogByUser_id(user_id) reads the user's own addresses from the log.
 			if (!string.IsNullOrWhiteSpace(ips))
             {
                 // Each comma-separated IP becomes its own parameter: @ip0,@ip1,...
@@ -99,7 +98,7 @@ namespace ClsDatabase
             }
             else
             {
-                sql += " and ip in (select ip from system_log where [user_id]=@user_id group by ip)";
+                return GetTopSameLogByUser_id(user_id);
             }
             return db.getDataTable(sql);
         }
