@@ -6,7 +6,7 @@ using Xunit;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 39 to 43: bets of the month, chase orders and tasks, trace times and daily totals.
+    /// Bets of the month, chase orders and tasks, trace times and daily totals.
     /// </summary>
     [Collection("db")]
     public class BetTests

@@ -9,7 +9,7 @@ using static ClsDatabase.Tests.TestData;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 3, 7, 8 and 50: manageDB, the month tables, the database clock and news.
+    /// manageDB, the month tables, the database clock and news.
     /// </summary>
     [Collection("db")]
     public class CoreDbTests

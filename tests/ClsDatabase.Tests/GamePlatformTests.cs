@@ -9,7 +9,7 @@ using static ClsDatabase.Tests.LuckyContentTests;
 
 namespace ClsDatabase.Tests
 {
-    // Jobs 52 to 58: MG and PT menus and games, BBIN game types, poker bets and daily report.
+    // MG and PT menus and games, BBIN game types, poker bets and daily report.
     [Collection("db")]
     public class GamePlatformTests
     {

@@ -27,7 +27,7 @@ namespace ClsDatabase.Tests
     }
 
     /// <summary>
-    /// Jobs 30 to 38 and 44: draws, lottery types, issue plan, templates, odds and game rules.
+    /// Draws, lottery types, issue plan, templates, odds and game rules.
     /// </summary>
     [Collection("db")]
     public class LotteryTests

@@ -8,7 +8,7 @@ using static ClsDatabase.Tests.TestData;
 
 namespace ClsDatabase.Tests
 {
-    // Jobs 45 to 49 and 51: lucky prizes, ticket pool and log, activities, promotions, about pages.
+    // Lucky prizes, ticket pool and log, activities, promotions, about pages.
     [Collection("db")]
     public class LuckyContentTests
     {

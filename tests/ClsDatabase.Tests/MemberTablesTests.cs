@@ -10,7 +10,7 @@ using static ClsDatabase.Tests.MembersTests;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 16 to 22: member tiers and rakeback, levels, settings, odds plates, registration
+    /// Member tiers and rakeback, levels, settings, odds plates, registration
     /// records, back-office accounts and rights.
     /// </summary>
     [Collection("db")]

@@ -11,7 +11,7 @@ using static ClsDatabase.Tests.TestData;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 9 to 15: members registered, looked up and changed, their tree, money, daily report
+    /// Members registered, looked up and changed, their tree, money, daily report
     /// rows and VIP tiers, and the members changed since a time.
     /// </summary>
     [Collection("db")]

@@ -9,7 +9,7 @@ using static ClsDatabase.Tests.TestData;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 23 to 29: money orders, deposits, withdrawals, banks, payment systems, Yolly payments
+    /// Money orders, deposits, withdrawals, banks, payment systems, Yolly payments
     /// and mobile look-ups.
     /// </summary>
     [Collection("db")]

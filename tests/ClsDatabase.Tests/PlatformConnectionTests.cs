@@ -8,7 +8,7 @@ using Xunit;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Job 1: the connection settings come from the host's appSettings. Job 2: with no
+    /// The connection settings come from the host's appSettings. With no
     /// SqlConnectionString in the host's appSettings, CConnString asks the platform service for the
     /// encrypted string and decrypts it. CConnString keeps the string in statics, so each host config
     /// runs in an AppDomain of its own.

@@ -8,7 +8,7 @@ using Xunit;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 59 and 60: member and agent reports, and the team report.
+    /// Member and agent reports, and the team report.
     /// </summary>
     [Collection("db")]
     public class ReportTests

@@ -11,7 +11,7 @@ using static ClsDatabase.Tests.TestData;
 namespace ClsDatabase.Tests
 {
     /// <summary>
-    /// Jobs 4, 5 and 61 to 68: paging, system settings, mail accounts, the system log, service
+    /// Paging, system settings, mail accounts, the system log, service
     /// addresses, messages, talk, notebook and tenants.
     /// </summary>
     [Collection("db")]
