@@ -104,11 +104,8 @@ namespace ClsDatabase
                     view.ptName = dr["pt_name"].ToString();
                     view.Item_ID = dr["Item_ID"].ToString();
                     view.ptUrl = dr["pt_url"].ToString();
-                    // Throws KeyNotFoundException when pt_language is not one of the codes in
-                    // loadLanguageMap.
                     view.ptLanguage = languageMap.TryGetValue(dr["pt_language"].ToString(), out string language) ? language : "";
                     view.mgTopLevel = dr["Top_Level"].ToString();
-                    // Throws KeyNotFoundException when Top_Level has no entry in the menu map.
                     view.ptMenuName = menuMap.TryGetValue(dr["Top_Level"].ToString(), out string menuName) ? menuName : "";
                     view.ItemID = dr["Item_ID"].ToString();
                     view.Game_Name = dr["Game_Name"].ToString();

@@ -378,8 +378,8 @@ namespace ClsDatabase
         }
 
         /// <summary>
-        /// A new map is built on every call. Its keys must match the pt_language values stored on
-        /// games, because loadBackPTSetting indexes it directly.
+        /// A new map is built on every call. Its keys are the pt_language values stored on games;
+        /// loadBackPTSetting shows an unknown one blank.
         /// </summary>
         public Dictionary<string, string> loadLanguageMap()
         {
