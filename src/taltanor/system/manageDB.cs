@@ -328,7 +328,7 @@ namespace taltanor.system
             string by = "ID ASC";
             if (!string.IsNullOrEmpty(sort))
             {
-                by = sort + (" " + order);//DESC ASC
+                by = sort + " " + order;//DESC ASC
             }
             if (string.IsNullOrEmpty(strWhere))
             {
@@ -342,7 +342,7 @@ namespace taltanor.system
             parameter[1].Value = pageSize * pageIndex;
             if (pageSize >= 1)
             {
-                sql = string.Format("SELECT * FROM(SELECT {0},ROW_NUMBER() OVER(ORDER BY {1}) AS IDRank FROM {2} where {3}) AS IDWithRowNumber WHERE IDRank > @BeginID AND IDRank <= @EndID ", fields, by, tableName, strWhere, pageSize, pageIndex - 1, pageSize, pageIndex);
+                sql = string.Format("SELECT * FROM(SELECT {0},ROW_NUMBER() OVER(ORDER BY {1}) AS IDRank FROM {2} where {3}) AS IDWithRowNumber WHERE IDRank > @BeginID AND IDRank <= @EndID ", fields, by, tableName, strWhere);
             }
             // The caller's parameters for the where stay; only an earlier page's bounds go.
             foreach (SqlParameter p in parameter)
@@ -372,7 +372,7 @@ namespace taltanor.system
             parameter[1].Value = pageSize * pageIndex;
             if (pageSize >= 1)
             {
-                sql = string.Format("SELECT * FROM(SELECT {0},ROW_NUMBER() OVER(ORDER BY {1}) AS IDRank FROM {2} where {3}) AS IDWithRowNumber WHERE IDRank > @BeginID AND IDRank <= @EndID ", reFieldsStr, by, tableName, strWhere, pageSize, pageIndex - 1, pageSize, pageIndex);
+                sql = string.Format("SELECT * FROM(SELECT {0},ROW_NUMBER() OVER(ORDER BY {1}) AS IDRank FROM {2} where {3}) AS IDWithRowNumber WHERE IDRank > @BeginID AND IDRank <= @EndID ", reFieldsStr, by, tableName, strWhere);
             }
 
             comm.Parameters.Clear();
@@ -412,22 +412,22 @@ namespace taltanor.system
             parameter[6].Value = 1;
             comm.Parameters.Clear();
             comm.Parameters.AddRange(parameter);
-            string serverce = "PROCE_PAGECHANGE";
+            string procedure = "PROCE_PAGECHANGE";
             DataSet ds = new DataSet();
             SqlDataAdapter da = new SqlDataAdapter();
             try
             {
                 openDB();
                 comm.CommandType = CommandType.StoredProcedure;
-                comm.CommandText = serverce;
+                comm.CommandText = procedure;
                 da.SelectCommand = comm;
                 da.Fill(ds);
             }
             catch (Exception ex)
             {
                 log.Error(ex);
-                log.Error("sql 出错:" + serverce);
-                printParameter(serverce);
+                log.Error("sql 出错:" + procedure);
+                printParameter(procedure);
                 throw new Exception(ex.Message);
             }
             finally
@@ -468,22 +468,22 @@ namespace taltanor.system
             parameter[6].Value = 1;
             comm.Parameters.Clear();
             comm.Parameters.AddRange(parameter);
-            string serverce = "PROCE_PAGECHANGE";
+            string procedure = "PROCE_PAGECHANGE";
             DataSet ds = new DataSet();
             SqlDataAdapter da = new SqlDataAdapter();
             try
             {
                 openDB();
                 comm.CommandType = CommandType.StoredProcedure;
-                comm.CommandText = serverce;
+                comm.CommandText = procedure;
                 da.SelectCommand = comm;
                 da.Fill(ds);
             }
             catch (Exception ex)
             {
                 log.Error(ex);
-                log.Error("sql 出错:" + serverce);
-                printParameter(serverce);
+                log.Error("sql 出错:" + procedure);
+                printParameter(procedure);
                 throw new Exception(ex.Message);
             }
             finally
@@ -500,13 +500,13 @@ namespace taltanor.system
 
         public int getRecordQuantity(string sql)
         {
-            int strObj = 0;
+            int quantity = 0;
             try
             {
                 openDB();
                 comm.CommandType = CommandType.Text;
                 comm.CommandText = sql;
-                int.TryParse(Convert.ToString(comm.ExecuteScalar()), out strObj);
+                int.TryParse(Convert.ToString(comm.ExecuteScalar()), out quantity);
             }
             catch (Exception ex)
             {
@@ -519,7 +519,7 @@ namespace taltanor.system
             {
                 closeDB();
             }
-            return strObj;
+            return quantity;
         }
         /// <summary>
         /// 执行一个统计查询语句并返回一个Decimal对象。（例如：统计某表中的记录数量）
