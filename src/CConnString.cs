@@ -31,7 +31,7 @@ namespace ClsDatabase
                     {
                         if (System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_money"] != null)
                         {
-                            _connString_money = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_money"].ToString();
+                            _connString_money = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_money"];
                         }
                     }
                 } return _connString_money;
@@ -50,7 +50,7 @@ namespace ClsDatabase
                     {
                         if (System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_poker"] != null)
                         {
-                            _connString_poker = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_poker"].ToString();
+                            _connString_poker = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString_poker"];
                         }
                     }
                 } return _connString_poker;
@@ -70,7 +70,7 @@ namespace ClsDatabase
                     {
                         if (System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString"] != null)
                         {
-                            _connString = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString"].ToString();
+                            _connString = System.Configuration.ConfigurationManager.AppSettings["SqlConnectionString"];
                         }
                         else
                         {
@@ -115,7 +115,7 @@ namespace ClsDatabase
                 {
                     if (System.Configuration.ConfigurationManager.AppSettings["SqlCommandTimeout"] != null)
                     {
-                        return Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SqlCommandTimeout"].ToString());
+                        return Convert.ToInt32(System.Configuration.ConfigurationManager.AppSettings["SqlCommandTimeout"]);
                     }
                     else
                     {
