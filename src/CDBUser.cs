@@ -172,14 +172,14 @@ namespace ClsDatabase
         }
         public DataTable GetDataViewByUser_up(int page, int page_size, string user_up, string userId)
         {
-            int totle = (page - 1) * page_size;
+            int skip = (page - 1) * page_size;
             db.comm.Parameters.Clear();
             string strSQL = @"select top " + page_size + @" [user_id],[user_number],[user_type],[user_money],[user_level],fan_shui,[online],[onlineLastTime],[lock],[date_time],level_value
-       from [user] as a left join user_level as b on a.user_level=b.level_id where a.id not in (select top " + totle + " id from [user] where user_up=@user_up order by date_time desc ) and user_up=@user_up order by date_time desc ";
+       from [user] as a left join user_level as b on a.user_level=b.level_id where a.id not in (select top " + skip + " id from [user] where user_up=@user_up order by date_time desc ) and user_up=@user_up order by date_time desc ";
             if (!String.IsNullOrEmpty(userId))
             {
                 strSQL = @"select top " + page_size + @" [user_id],[user_number],[user_type],[user_money],[user_level],fan_shui,[online],[onlineLastTime],[lock],[date_time],level_value
-       from [user] as a left join user_level as b on a.user_level=b.level_id where a.id not in (select top " + totle + " id from [user] where user_up=@user_up and [user_id] like @user_id order by date_time desc ) and user_up=@user_up and user_id like @user_id order by date_time desc";
+       from [user] as a left join user_level as b on a.user_level=b.level_id where a.id not in (select top " + skip + " id from [user] where user_up=@user_up and [user_id] like @user_id order by date_time desc ) and user_up=@user_up and user_id like @user_id order by date_time desc";
             }
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@user_up", user_up);
@@ -497,9 +497,9 @@ namespace ClsDatabase
             db.comm.Parameters.Add("@date_time", SqlDbType.DateTime);
             db.comm.Parameters["@date_time"].Value = date_time;
             db.comm.Parameters.Add("@money", SqlDbType.Float).Value = money;
-            string strSQL2 = QuoteColumn(item.Trim() + "_tuandui");
+            string tuanduiColumn = QuoteColumn(item.Trim() + "_tuandui");
             string column = QuoteColumn(item);
-            string strSQL = "update [report] set " + column + "=" + column + "+@money," + strSQL2 + "=" + strSQL2 + "+@money where [user_id]=@user_id and date_time=@date_time";
+            string strSQL = "update [report] set " + column + "=" + column + "+@money," + tuanduiColumn + "=" + tuanduiColumn + "+@money where [user_id]=@user_id and date_time=@date_time";
             db.excuteSQL(strSQL);
         }
         public void UpdateReportTuanduiItem(string userId, string item, double money, string date_time)
@@ -711,11 +711,7 @@ namespace ClsDatabase
             db.comm.Parameters.Clear();
             string strSQL = "select [poker_user_id] from [user] where [poker_user_id]=@poker_user_id";
             db.comm.Parameters.AddWithValue("@poker_user_id", pokerUserId);
-            bool flag = db.getDataView(strSQL).Count > 0;
-            if (!flag)
-                return true;
-            return false;
-
+            return db.getDataView(strSQL).Count == 0;
         }
         public bool CheckByUser_password(string userId, string user_password)
         {
@@ -1136,7 +1132,6 @@ namespace ClsDatabase
 
         public void setUserVipInfo(string userId, string vipName, int vipIntergral, double vipSendMoney, string vipUpdateTime)
         {
-            string now = vipUpdateTime;
             string strSQL = "update [user] set vip_name=@vipName,user_intergral=@vipIntergral,user_money=user_money+@vipSendMoney,"
             + "vip_update_time=@vipUpdateTime where [user_id]=@userId and vip_update_time<>@vipUpdateTime1 ";
             db.comm.Parameters.Clear();
@@ -1145,7 +1140,7 @@ namespace ClsDatabase
             db.comm.Parameters.AddWithValue("@vipName", vipName);
             db.comm.Parameters.AddWithValue("@vipIntergral", vipIntergral);
             db.comm.Parameters.AddWithValue("@vipUpdateTime", vipUpdateTime);
-            db.comm.Parameters.AddWithValue("@vipUpdateTime1", now);
+            db.comm.Parameters.AddWithValue("@vipUpdateTime1", vipUpdateTime);
             db.excuteSQL(strSQL);
 
         }
