@@ -370,10 +370,10 @@ namespace ClsDatabase
             DataTable dt = db.getDataTable(sql);
             if (dt != null && dt.Rows.Count > 0)
             {
-                string temp = dt.Rows[0]["total"].ToString();
-                if (!string.IsNullOrEmpty(temp))
+                string total = dt.Rows[0]["total"].ToString();
+                if (!string.IsNullOrEmpty(total))
                 {
-                    return int.Parse(temp);
+                    return int.Parse(total);
                 }
             }
 

@@ -15,13 +15,13 @@ namespace ClsDatabase
         {
             // The date string is midnight today, so date_time>=@today matches only today's and
             // later reports.
-            string now = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
+            string today = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
 
             string query = @"SELECT * FROM lottery_report WHERE lottery_id=@lotteryId AND date_time>=@today";
 
             db.comm.Parameters.Clear();
             db.comm.Parameters.Add("@lotteryId", System.Data.SqlDbType.NVarChar).Value = lotteryId;
-            db.comm.Parameters.AddWithValue("@today", now);
+            db.comm.Parameters.AddWithValue("@today", today);
 
             DataTable mytable = db.getDataTable(query);
             if (mytable != null && mytable.Rows.Count > 0)
@@ -37,7 +37,7 @@ namespace ClsDatabase
         /// </summary>
         public void addLotteryReport(string lotteryId, double totalBet, double totalReward, double totalAccount)
         {
-            string now = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
+            string today = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
 
 
             string id = System.Guid.NewGuid().ToString();
@@ -50,7 +50,7 @@ namespace ClsDatabase
             db.comm.Parameters.AddWithValue("@totalBet", totalBet);
             db.comm.Parameters.AddWithValue("@totalReward", totalReward);
             db.comm.Parameters.AddWithValue("@totalAccount", totalAccount);
-            db.comm.Parameters.AddWithValue("@today", now);
+            db.comm.Parameters.AddWithValue("@today", today);
 
             db.excuteSQL(query);
         }
@@ -63,7 +63,7 @@ namespace ClsDatabase
         /// <param name="totalAccount"></param>
         public void updateLotteryReport(string lotteryId, double totalBet, double totalReward, double totalAccount)
         {
-            string now = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
+            string today = System.DateTime.Today.ToString("yyyy-MM-dd 00:00:00");
 
             // The totals are overwritten, not added to, so callers pass the full day's totals;
             // every row of the day for that lottery is changed.
@@ -74,7 +74,7 @@ namespace ClsDatabase
             db.comm.Parameters.AddWithValue("@totalBet", totalBet);
             db.comm.Parameters.AddWithValue("@totalReward", totalReward);
             db.comm.Parameters.AddWithValue("@totalAccount", totalAccount);
-            db.comm.Parameters.AddWithValue("@today", now);
+            db.comm.Parameters.AddWithValue("@today", today);
 
             db.excuteSQL(query);
         }

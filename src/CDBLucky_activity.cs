@@ -86,10 +86,10 @@ namespace ClsDatabase
             db.comm.Parameters.AddWithValue("@id", id);
 
             // Returns the first matching row, or null when the id is not found.
-            DataTable temp = db.getDataTable(sql);
-            if (temp != null && temp.Rows.Count > 0)
+            DataTable dt = db.getDataTable(sql);
+            if (dt != null && dt.Rows.Count > 0)
             {
-                return temp.Rows[0];
+                return dt.Rows[0];
             }
 
             return null;
@@ -126,11 +126,11 @@ namespace ClsDatabase
             string sql = " select count(1) total from lucky_activity where name like '%' + @name + '%'";
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@name", name ?? "");
-            DataTable temp = db.getDataTable(sql);
-            if (temp != null && temp.Rows.Count > 0)
+            DataTable dt = db.getDataTable(sql);
+            if (dt != null && dt.Rows.Count > 0)
             {
                 // Returns 0 when no row comes back.
-                return int.Parse(temp.Rows[0]["total"].ToString());
+                return int.Parse(dt.Rows[0]["total"].ToString());
             }
             return 0;
         }

@@ -25,25 +25,25 @@ namespace ClsDatabase
 
             // The 14-digit timestamp minus its first three characters leaves 11 digits. With 3
             // random digits added, ids are 14 characters long.
-            string ramNum=DateTime.Now.ToString("yyyyMMddHHmmss");
-	        ramNum=ramNum.Substring(3);
+            string orderId=DateTime.Now.ToString("yyyyMMddHHmmss");
+	        orderId=orderId.Substring(3);
             // Each call seeds a new Random from a Guid hash, so calls made in the same tick still
             // get different sequences.
-            Random ran = new Random(Guid.NewGuid().GetHashCode());
+            Random random = new Random(Guid.NewGuid().GetHashCode());
 	        // The upper bound of Next is exclusive, so the suffix runs from 100 to 998.
-	        ramNum = ramNum + ran.Next(100,999).ToString();
-            db.comm.Parameters.Add("@order_id", SqlDbType.VarChar).Value = ramNum;
+	        orderId = orderId + random.Next(100,999).ToString();
+            db.comm.Parameters.Add("@order_id", SqlDbType.VarChar).Value = orderId;
 	        string sql="select top 1 id from money_withdraw where order_id=@order_id";
-	        DataTable t = db.getDataTable(sql);
+	        DataTable dt = db.getDataTable(sql);
             // On a collision it recurses and builds a new id. Nothing reserves the id between this
             // check and the insert, so two callers can still both get it.
-            if (t.Rows.Count > 0)
+            if (dt.Rows.Count > 0)
             {
                 return make_order_id();
             }
             else
             {
-                return ramNum;
+                return orderId;
             }
         }
 

@@ -123,10 +123,10 @@ namespace ClsDatabase
         {
             // The primary key is a new GUID string made here, so callers never supply an id and
             // cannot learn it from this method.
-            string ptMenu_id = Guid.NewGuid().ToString();
+            string ptMenuId = Guid.NewGuid().ToString();
             string sql = "insert into pt_menu(pt_menu_id, pt_menu_code, pt_menu_name, pt_menu_status, pt_menu_sort) values(@ptMenuId,@ptMenuCode,@ptMenuName,@ptMenuStatus,@ptMenuSort)";
             db.comm.Parameters.Clear();
-            db.comm.Parameters.AddWithValue("@ptMenuId", ptMenu_id);
+            db.comm.Parameters.AddWithValue("@ptMenuId", ptMenuId);
             db.comm.Parameters.AddWithValue("@ptMenuCode", ptMenuCode);
             db.comm.Parameters.AddWithValue("@ptMenuName", ptMenuName);
             db.comm.Parameters.AddWithValue("@ptMenuStatus", ptMenuStatus);

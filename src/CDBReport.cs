@@ -254,11 +254,11 @@ namespace ClsDatabase
                     #endregion
                     // The grand total is read only when the page has rows. It uses its own filter,
                     // so it need not equal the sum of all pages.
-                    DataTable dt1 = loadReportTotal(userId, startDate, endDate);
+                    DataTable totalTable = loadReportTotal(userId, startDate, endDate);
 
-                    if (dt1 != null && dt1.Rows.Count > 0)
+                    if (totalTable != null && totalTable.Rows.Count > 0)
                     {
-                        DataRow dr = dt1.Rows[0];
+                        DataRow dr = totalTable.Rows[0];
                         #region whole
                         ReportView reportView = new ReportView();
                         reportView.userTypeName = "总计";

@@ -44,8 +44,8 @@ namespace ClsDatabase
                 db.comm.Parameters.AddWithValue("@user_qq", user_qq);
                 // update_qq=1 marks the row as masked. Calling this again masks the already-masked
                 // value a second time.
-                string sql2 = "update [user] set update_qq=1,user_qq=@user_qq where user_id=@user_id";
-                db.excuteSQL(sql2);
+                string updateSql = "update [user] set update_qq=1,user_qq=@user_qq where user_id=@user_id";
+                db.excuteSQL(updateSql);
             }
         }
 

@@ -49,12 +49,12 @@ namespace ClsDatabase.Extension
                 var returnObject = Activator.CreateInstance<T>();
                 // A property with no matching column, or whose cell is DBNull, keeps its default
                 // value.
-                foreach (var properties in objectProperties.Where(properties => columnNames.Contains(properties.Name) && dataRow[properties.Name] != DBNull.Value))
+                foreach (var property in objectProperties.Where(property => columnNames.Contains(property.Name) && dataRow[property.Name] != DBNull.Value))
                 {
                     // The cell is assigned without conversion, so the column type must be
                     // assignable to the property type; an int column into a string property
                     // throws.
-                    properties.SetValue(returnObject, dataRow[properties.Name], null);
+                    property.SetValue(returnObject, dataRow[property.Name], null);
                 }
                 return returnObject;
             }).ToList();
