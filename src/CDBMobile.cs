@@ -24,7 +24,6 @@ namespace ClsDatabase
             {
                 // If nothing matches, it searches again by bank name alone and returns that
                 // result, which can be null or empty.
-                dt = null;
                 db.comm.Parameters.Clear();
                 db.comm.Parameters.Add("@bankName", System.Data.SqlDbType.VarChar).Value = bankName;
                 sql = "select top 1 bank_name,bank_number,bank_user from bank where bank_name=@bankName and status=N'是' ";

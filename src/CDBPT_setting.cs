@@ -181,7 +181,7 @@ namespace ClsDatabase
             ptSettingPage.total = loadPTSettingCount(ptMenuCode, "", "", isNew, isHot, "1");
             ptSettingPage.pageIndex = pageIndex;
             // The page count rounds up, e.g. 25 games at 10 per page give 3 pages.
-            ptSettingPage.totalPage = (int)Math.Ceiling( (double)ptSettingPage.total / (double)pageSize);
+            ptSettingPage.totalPage = (int)Math.Ceiling( (double)ptSettingPage.total / pageSize);
             return ptSettingPage;
         }
 

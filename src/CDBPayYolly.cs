@@ -188,11 +188,9 @@ namespace ClsDatabase
             {
                 minute = 5;
             }
-            DateTime tt = DateTime.Now;
-            tt = tt.AddMinutes(-minute);
             // The cutoff is sent as a "yyyy-MM-dd HH:mm:ss" string, matching the format saveYolly
             // writes into DATE_TIME.
-            string outOfTime = tt.ToString("yyyy-MM-dd HH:mm:ss");
+            string outOfTime = DateTime.Now.AddMinutes(-minute).ToString("yyyy-MM-dd HH:mm:ss");
             string sql = @"update pay_yolly set RSPSTATUS='-1' where RSPSTATUS='1' and DATE_TIME < @outOfTime ";
             db.comm.Parameters.Clear();
             db.comm.Parameters.AddWithValue("@outOfTime", outOfTime);

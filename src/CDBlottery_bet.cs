@@ -65,14 +65,12 @@ namespace ClsDatabase
         {
             this.db.comm.Parameters.Clear();
             string sql = "";
-            string sqlstr = beginTime;
-            string endsql = endTime;
             // Without a begin time the bets are not limited by time.
             string timeWhere = "";
-            if (sqlstr != null)
+            if (beginTime != null)
             {
-                this.db.comm.Parameters.AddWithValue("@beginTime", sqlstr);
-                this.db.comm.Parameters.AddWithValue("@endTime", endsql);
+                this.db.comm.Parameters.AddWithValue("@beginTime", beginTime);
+                this.db.comm.Parameters.AddWithValue("@endTime", endTime);
                 timeWhere = "date_time between @beginTime and @endTime and ";
             }
             this.db.comm.Parameters.Add("@user_id", SqlDbType.VarChar).Value = userId;
@@ -332,8 +330,8 @@ namespace ClsDatabase
             int end = (start + pageSize - 1);
 
 
-            this.db.comm.Parameters.AddWithValue("@startDate", SqlDbType.DateTime).Value = startDate;
-            this.db.comm.Parameters.AddWithValue("@endDate", SqlDbType.DateTime).Value = endDate;
+            this.db.comm.Parameters.Add("@startDate", SqlDbType.DateTime).Value = startDate;
+            this.db.comm.Parameters.Add("@endDate", SqlDbType.DateTime).Value = endDate;
             this.db.comm.Parameters.Add("@start", SqlDbType.Int).Value = start;
             this.db.comm.Parameters.Add("@end", SqlDbType.Int).Value = end;
             this.db.comm.Parameters.Add("@userId", SqlDbType.VarChar).Value = userId;
