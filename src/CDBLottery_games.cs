@@ -55,7 +55,7 @@ namespace ClsDatabase
             return this.db.getDataView(sql);
         }
 
-        public DataView GetByTemplate(string template_code,string stringgames,string lottery_pan)
+        public DataView GetByTemplate(string template_code,string games,string lottery_pan)
         {
             this.db.comm.Parameters.Clear();
             this.db.comm.Parameters.AddWithValue("@template_code", template_code);
@@ -63,7 +63,7 @@ namespace ClsDatabase
             StringBuilder sb = new StringBuilder();
 
             int index = 0;
-            foreach (string item in stringgames.Split(','))
+            foreach (string item in games.Split(','))
             {
                 string paramName = "@games" + index++;
                 sb.AppendFormat("{0},", paramName);

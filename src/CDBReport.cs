@@ -241,16 +241,16 @@ namespace ClsDatabase
                         betmoney += rv.betMoney;
                         betAcount += rv.betAcount;
                     }
-                    ReportView rvti = new ReportView();
-                    rvti.userTypeName = "小计";
-                    rvti.chongzhi = chongzhi;
-                    rvti.tixian = tixian;
-                    rvti.returnPoint = returnPoint;
-                    rvti.returnPointTuanDui = returnPointTuanDui;
-                    rvti.returnPointOther = returnPointOther;
-                    rvti.betMoney = betmoney;
-                    rvti.betAcount = betAcount;
-                    footer.Add(rvti);
+                    ReportView subtotal = new ReportView();
+                    subtotal.userTypeName = "小计";
+                    subtotal.chongzhi = chongzhi;
+                    subtotal.tixian = tixian;
+                    subtotal.returnPoint = returnPoint;
+                    subtotal.returnPointTuanDui = returnPointTuanDui;
+                    subtotal.returnPointOther = returnPointOther;
+                    subtotal.betMoney = betmoney;
+                    subtotal.betAcount = betAcount;
+                    footer.Add(subtotal);
                     #endregion
                     // The grand total is read only when the page has rows. It uses its own filter,
                     // so it need not equal the sum of all pages.
@@ -429,16 +429,16 @@ namespace ClsDatabase
                             caijin += Convert.ToDecimal(dr["caijin_tuandui"]);
                             fenhong += Convert.ToDecimal(dr["fenhong_tuandui"]);
                         }
-                        ReportView rvti = new ReportView();
-                        rvti.userTypeName = "本页小计";
-                        rvti.chongzhi = chongzhi;
-                        rvti.tixian = tixian;
-                        rvti.returnPoint = returnPoint;
-                        rvti.betMoney = betmoney;
-                        rvti.betAcount = betAcount;
-                        rvti.caijin_tuandui = caijin;
-                        rvti.fenhong_tuandui = fenhong;
-                        footer.Add(rvti);
+                        ReportView subtotal = new ReportView();
+                        subtotal.userTypeName = "本页小计";
+                        subtotal.chongzhi = chongzhi;
+                        subtotal.tixian = tixian;
+                        subtotal.returnPoint = returnPoint;
+                        subtotal.betMoney = betmoney;
+                        subtotal.betAcount = betAcount;
+                        subtotal.caijin_tuandui = caijin;
+                        subtotal.fenhong_tuandui = fenhong;
+                        footer.Add(subtotal);
                         #endregion
                         DataRow totalRow = loadEveryDayReportTotal(userId, startDate, endDate);
 
